@@ -1,0 +1,15 @@
+/*
+ * Immutable per-division summary row with booking count, completed count, revenue and two display
+ * names.
+ */
+using SaudiOperationsCRM.Domain.Enums;
+
+namespace SaudiOperationsCRM.Application.Features.Dashboard;
+
+public sealed record DivisionKpiDto(
+    DivisionCode Division,
+    string Name,
+    string NameAr,
+    int Bookings,
+    int Completed,
+    decimal Revenue);

@@ -1,0 +1,11 @@
+namespace SaudiOperationsCRM.Application.Features.Settings;
+
+/// <summary>
+/// Read-side projection of a <see cref="Domain.Entities.Setting"/> row.
+/// </summary>
+public sealed record SettingDto(
+    int Id,
+    string Group,
+    string Key,
+    string? Value,
+    string? Description);

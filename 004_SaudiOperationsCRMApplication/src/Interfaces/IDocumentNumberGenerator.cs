@@ -1,0 +1,12 @@
+/*
+ * One call that returns the next number, as a string, for a document type key.
+ */
+namespace SaudiOperationsCRM.Application.Interfaces;
+
+/// <summary>
+/// Generates sequential, concurrency-safe document numbers (INV, CR, DB, RCPT...) per fiscal year.
+/// </summary>
+public interface IDocumentNumberGenerator
+{
+    Task<string> NextAsync(string documentType, CancellationToken cancellationToken = default);
+}
