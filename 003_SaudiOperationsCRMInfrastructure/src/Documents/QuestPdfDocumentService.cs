@@ -116,8 +116,8 @@ public sealed class QuestPdfDocumentService : IPdfDocumentService
                         });
                     });
                     // The orange banner shows only on numbered tax invoices whose ZatcaStatus is
-                    // NotRequired; drafts never show it.
-                    if (isTaxInvoice && s.ZatcaStatus == ZatcaStatus.NotRequired)
+                    // NotSubmitted; drafts never show it.
+                    if (isTaxInvoice && s.ZatcaStatus == ZatcaStatus.NotSubmitted)
                     {
                         // Clearly visible on the PDF (Defect 06.1) — a bilingual banner carrying
                         // the exact legally-required wording.

@@ -1,6 +1,6 @@
 /*
  * Sends an HTML email with attachments through a configured SMTP server. The outcome is reported
- * as a Sent flag plus error text instead of throwing for common failures. A missing Host returns
+ * as a Success flag plus error text instead of throwing for common failures. A missing Host returns
  * early, before any message is built.
  */
 using System.Net;
@@ -31,7 +31,7 @@ public sealed class SmtpOptions
 /// </summary>
 public sealed class SmtpEmailSender(IOptions<SmtpOptions> options, ILogger<SmtpEmailSender> logger) : IEmailSender
 {
-    public async Task<(bool Sent, string? Error)> SendAsync(
+    public async Task<(bool Success, string? Error)> SendAsync(
         string to, string subject, string htmlBody,
         IReadOnlyCollection<EmailAttachment> attachments, CancellationToken cancellationToken = default)
     {

@@ -28,7 +28,7 @@ public sealed class ZatcaCredentialProvider
         // The row must be both flagged IsActive and in Active status. When none matches, the call
         // throws rather than returning empty credentials.
         var cert = await _db.ZatcaCertificates
-            .FirstOrDefaultAsync(c => c.IsActive && c.Status == ZatcaCertificateStatus.Active, ct)
+            .FirstOrDefaultAsync(c => c.IsActive && c.Status == CertificateStatus.Active, ct)
             ?? throw new InvalidOperationException("No active ZATCA certificate (CSID) is configured.");
 
         var combined = _encryptor.Decrypt(cert.EncryptedSecret ?? throw new InvalidOperationException("Certificate secret missing."));

@@ -4,14 +4,6 @@
  */
 namespace SaudiOperationsCRM.Infrastructure.ZATCA;
 
-public enum ZatcaIntegrationMode
-{
-    Disabled,
-    Sandbox,
-    Simulation,
-    Production
-}
-
 public sealed class ZatcaOptions
 {
     public ZatcaIntegrationMode Mode { get; set; }

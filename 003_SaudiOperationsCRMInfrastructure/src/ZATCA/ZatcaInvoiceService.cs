@@ -1,8 +1,9 @@
 /*
- * Decides whether a tax document may be issued. For a document that already has a ZatcaInvoice
- * row, it turns the invoice, credit note or debit note data into a tax-authority model, validates
- * it, has it rendered to XML and signed, and then sends it for clearance or reporting depending on
- * the configured mode. ProcessAsync drives this: it loads the tracked row, fills it from
+ * Decides whether a tax document may be issued. For a document, with its ZatcaInvoice row created
+ * on first use, it turns the invoice, credit note or debit note data into a tax-authority model,
+ * has it rendered to XML, validates and signs it, and then sends it for clearance or reporting
+ * depending on the configured mode; with the integration disabled it stops after signing with the
+ * status NotSubmitted. ProcessAsync drives this: it loads or adds the tracked row, fills it from
  * BuildModelAsync, and ends through Finish, whose single save persists the record changes, the
  * submission row and the audit entries queued by Log together. Documents are chained by an
  * increasing counter and the hash of the highest-counter record.
@@ -50,7 +51,7 @@ public sealed class ZatcaInvoiceService : IZatcaInvoiceService
     /// <summary>
     /// Any mode other than Disabled counts as enabled.
     /// </summary>
-    public bool IsEnabled => O.Mode != ZatcaProcessingMode.Disabled;
+    public bool IsEnabled => O.Mode != ZatcaIntegrationMode.Disabled;
 
     /// <summary>
     /// Returns an allow flag with a user-facing reason and writes nothing. When enabled, the only
@@ -63,13 +64,13 @@ public sealed class ZatcaInvoiceService : IZatcaInvoiceService
         {
             if (!_signer.IsConfigured)
                 return new ZatcaIssuanceDecision(false, $"ZATCA mode is {Mode} but no signing certificate (CSID) is configured. Complete ZATCA onboarding first.");
-            return new ZatcaIssuanceDecision(true, $"Invoice will be {(invoiceType == ZatcaInvoiceType.TaxInvoice ? "cleared" : "reported")} via ZATCA ({Mode}).");
+            return new ZatcaIssuanceDecision(true, $"Invoice will be {(invoiceType == ZatcaInvoiceType.Standard ? "cleared" : "reported")} via ZATCA ({Mode}).");
         }
 
         // When disabled, only standard tax invoices can be blocked, and only if the options
         // require clearance and neither the static demo override nor the admin setting permits it;
         // short-circuiting leaves the settings query for last.
-        if (invoiceType == ZatcaInvoiceType.TaxInvoice
+        if (invoiceType == ZatcaInvoiceType.Standard
             && O.RequireClearanceForStandardInvoices
             && !ZatcaSettings.IsDemoOverrideActive
             && !AdminAllowsIssuanceWithoutClearance())
@@ -93,25 +94,24 @@ public sealed class ZatcaInvoiceService : IZatcaInvoiceService
     }
 
     /// <summary>
-    /// Requires an existing ZatcaInvoice row for the document, since FirstAsync throws when none
-    /// matches, and returns the status after this attempt.
+    /// Adds the document's ZatcaInvoice row when it has none yet, and returns the status after this
+    /// attempt.
     /// </summary>
     public async Task<ZatcaStatus> ProcessAsync(ZatcaDocumentType documentType, int documentId, CancellationToken cancellationToken = default)
     {
-        var record = await _db.ZatcaInvoices.FirstAsync(z => z.DocumentType == documentType && z.DocumentId == documentId, cancellationToken);
+        var record = await _db.ZatcaInvoices.FirstOrDefaultAsync(z => z.DocumentType == documentType && z.DocumentId == documentId, cancellationToken);
 
         // The tracked record is passed in so BuildModelAsync reuses its counter and previous hash,
         // which keeps a retried document at the same chain position.
         var model = await BuildModelAsync(documentType, documentId, record, cancellationToken);
-        record.Source = model.Source;
-        record.InvoiceType = model.Type;
-        record.DocumentNumber = model.Number;
+        if (record is null) _db.ZatcaInvoices.Add(record = new ZatcaInvoice { DocumentType = documentType, DocumentId = documentId });
+        record.InvoiceType = model.InvoiceType;
+        record.DocumentNumber = model.DocumentNumber;
         record.Uuid = model.Uuid;
-        record.IssueDateTime = model.IssuedAt;
-        record.InvoiceCounterValue = model.CounterValue;
+        record.IssueDateTime = model.IssueDateTimeUtc;
+        record.InvoiceCounterValue = model.InvoiceCounterValue;
         record.CurrencyCode = model.CurrencyCode;
-        record.OriginalInvoiceId = model.OriginalInvoiceId;
-        record.AccountingSellerName = model.Seller.Name;
+        record.AccountingSellerName = model.Seller.NameEn;
         // With no stored previous hash, takes the hash of the highest-counter record and falls
         // back to the fixed Base64 constant when no row or no hash is found.
         if (string.IsNullOrWhiteSpace(record.PreviousInvoiceHash))
@@ -121,37 +121,43 @@ public sealed class ZatcaInvoiceService : IZatcaInvoiceService
 
         // Non-tax-invoice models are rebuilt so that validation, XML and signing use the previous
         // hash just stored on the record; tax invoices keep the value from BuildModelAsync.
-        if (model.Type != ZatcaInvoiceType.TaxInvoice)
-            model = new ZatcaDocumentModel(model.DocumentType, model.Type, model.Number, model.Uuid, model.IssuedAt,
-                model.CounterValue, record.PreviousInvoiceHash, model.Seller, model.Buyer, model.CurrencyCode, model.Lines,
-                model.TaxSubtotals, model.LineExtensionTotal, model.AllowanceTotal, model.TaxExclusiveTotal,
-                model.TaxTotal, model.TaxInclusiveTotal, model.PayableTotal, model.PaymentMethodCode, model.OriginalInvoiceNumber,
-                model.PeriodEnd);
+        if (model.InvoiceType != ZatcaInvoiceType.Standard)
+            model = model with { PreviousInvoiceHash = record.PreviousInvoiceHash };
+        // The XML is generated first because validation checks it together with the model.
+        var unsigned = _xmlGenerator.Generate(model);
         // Warnings and errors are copied to the record whether or not validation passes, replacing
         // those of an earlier attempt.
-        var validation = _validator.Validate(model);
-        record.ValidationWarnings = validation.WarningsJson;
-        record.ValidationErrors = validation.ErrorsJson;
-        // Failed validation stops before XML generation and signing, marks the record Rejected and
-        // saves it with an error audit entry.
+        var validation = _validator.Validate(model, unsigned);
+        record.ValidationWarnings = System.Text.Json.JsonSerializer.Serialize(validation.Warnings);
+        record.ValidationErrors = System.Text.Json.JsonSerializer.Serialize(validation.Errors);
+        // Failed validation stops before signing, marks the record Rejected and saves it with an
+        // error audit entry.
         if (!validation.IsValid)
         {
             record.Status = ZatcaStatus.Rejected;
-            record.RejectionReason = validation.ErrorsJson;
-            Log(record, "Validation", validation.ErrorsJson, true);
+            record.LastError = record.ValidationErrors;
+            Log(record, "Validation", record.ValidationErrors, true);
             return await Finish(record, cancellationToken);
         }
 
-        var unsigned = _xmlGenerator.Generate(model);
         // The signed hash stored below is what the next document picks up as its previous hash
         // through the counter-ordered lookups.
-        var signed = _signer.Sign(unsigned, model);
-        record.EncodedXml = signed.Base64EncodedXml;
+        var signed = _signer.Sign(model, unsigned);
+        record.XmlContent = signed.SignedXml;
         record.InvoiceHash = signed.InvoiceHash;
-        record.QrCode = signed.QrCode;
+        record.QrCodeBase64 = signed.QrCodeBase64;
+        record.IsSigned = signed.IsCryptographicallySigned;
 
-        // Only ProductionClearance clears; every other mode reports.
-        var kind = O.Mode == ZatcaProcessingMode.ProductionClearance ? ZatcaSubmissionKind.Clearance : ZatcaSubmissionKind.Reporting;
+        // With the integration disabled the document keeps its XML, hash and QR and is not sent.
+        if (!IsEnabled)
+        {
+            record.Status = ZatcaStatus.NotSubmitted;
+            Log(record, "NotSubmitted", $"ZATCA integration mode is {Mode}; the document was not submitted.", false);
+            return await Finish(record, cancellationToken);
+        }
+
+        // Only Production clears; every other mode reports.
+        var kind = O.Mode == ZatcaIntegrationMode.Production ? ZatcaSubmissionKind.Clearance : ZatcaSubmissionKind.Reporting;
         // Re-reads the row untracked, so the status tested is the one in the database rather than
         // the unsaved changes made above.
         var existing = await _db.ZatcaInvoices.AsNoTracking().Include(z => z.Submissions).FirstOrDefaultAsync(z => z.DocumentType == documentType && z.DocumentId == documentId, cancellationToken);
@@ -163,29 +169,30 @@ public sealed class ZatcaInvoiceService : IZatcaInvoiceService
                 ? await _clearance.ClearAsync(model, signed, cancellationToken)
                 : await _reporting.ReportAsync(model, signed, cancellationToken);
 
-            // Identity resolution in the same context returns the already tracked entity, so
-            // stored carries the signing results set above.
-            var stored = await _db.ZatcaInvoices.FirstAsync(z => z.Id == record.Id, cancellationToken);
-            // Any successful submission, whether clearance or reporting, is recorded as Cleared;
-            // on failure the raw response becomes the rejection reason.
-            stored.Status = submission.IsSuccess ? ZatcaStatus.Cleared : ZatcaStatus.Rejected;
-            if (!submission.IsSuccess) stored.RejectionReason = submission.RawResponse;
+            // The tracked record, possibly not saved yet, carries the signing results set above.
+            var stored = record;
+            // A submission without errors, whether clearance or reporting, is recorded as Cleared;
+            // on failure the raw response becomes the last error.
+            var succeeded = submission.Errors.Count == 0;
+            stored.Status = succeeded ? ZatcaStatus.Cleared : ZatcaStatus.Rejected;
+            if (!succeeded) stored.LastError = submission.RawResponse;
             // The request column holds the unsigned XML, and errors and warnings are serialized to
             // JSON only when present, leaving null for empty arrays.
             stored.Submissions.Add(new ZatcaSubmission
             {
-                SubmissionKind = kind,
+                Kind = kind,
+                ResultStatus = submission.Status,
                 RequestJson = unsigned,
                 ResponseJson = submission.RawResponse,
                 HttpStatusCode = submission.HttpStatusCode,
-                ValidationResult = submission.ValidationResult,
-                ErrorsJson = submission.Errors.Length == 0 ? null : System.Text.Json.JsonSerializer.Serialize(submission.Errors),
-                WarningsJson = submission.Warnings.Length == 0 ? null : System.Text.Json.JsonSerializer.Serialize(submission.Warnings),
+                ValidationResult = submission.Status.ToString(),
+                ErrorsJson = submission.Errors.Count == 0 ? null : System.Text.Json.JsonSerializer.Serialize(submission.Errors),
+                WarningsJson = submission.Warnings.Count == 0 ? null : System.Text.Json.JsonSerializer.Serialize(submission.Warnings),
                 SubmittedAt = _clock.UtcNow
             });
-            // The audit message is the validation result on success, or the raw response flagged
-            // as an error on failure.
-            Log(stored, kind.ToString(), submission.IsSuccess ? submission.ValidationResult : submission.RawResponse, !submission.IsSuccess);
+            // The audit message is the returned status on success, or the raw response flagged as
+            // an error on failure.
+            Log(stored, kind.ToString(), succeeded ? submission.Status.ToString() : submission.RawResponse ?? string.Empty, !succeeded);
             return await Finish(stored, cancellationToken);
         }
 

@@ -39,11 +39,11 @@ public sealed class UnconfiguredZatcaSignatureService : IZatcaSignatureService
 public sealed class DisabledZatcaGateway : IZatcaClearanceService, IZatcaReportingService
 {
     /// <summary>
-    /// One shared result with status Invalid is returned for every call, and no network request is
+    /// One shared result with status NotSubmitted is returned for every call, and no network request is
     /// made.
     /// </summary>
     private static readonly ZatcaSubmissionResult NotSubmitted = new(
-        ZatcaStatus.Invalid, null, [], ["ZATCA integration is disabled; document was not submitted."], null, null);
+        ZatcaStatus.NotSubmitted, null, [], ["ZATCA integration is disabled; document was not submitted."], null, null);
 
     public Task<ZatcaSubmissionResult> ClearAsync(ZatcaDocumentModel model, ZatcaSignatureResult signed, CancellationToken cancellationToken = default)
         => Task.FromResult(NotSubmitted);

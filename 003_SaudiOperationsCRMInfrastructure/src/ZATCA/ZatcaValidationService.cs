@@ -31,7 +31,7 @@ public sealed class ZatcaValidationService : IZatcaValidationService
 
         // Buyer VAT is required only for standard tax invoices; other invoice types skip this
         // check.
-        if (m.InvoiceType == Domain.Enums.ZatcaInvoiceType.StandardTax
+        if (m.InvoiceType == Domain.Enums.ZatcaInvoiceType.Standard
             && !SaudiIdentifiers.IsValidVatNumber(m.Buyer.VatNumber))
             errors.Add("Standard invoice: buyer VAT number is required and must be valid.");
 
@@ -89,7 +89,7 @@ public sealed class ZatcaValidationService : IZatcaValidationService
             if (Math.Abs(expectedVat - line.VatAmount) > 0.01m)
                 warnings.Add($"Line {line.LineNumber}: VAT differs from taxable × rate by more than 0.01 (tax-inclusive rounding).");
 
-            if (line.TaxCategory != Domain.Enums.TaxCategoryCode.Standard && string.IsNullOrWhiteSpace(line.ExemptionReasonCode))
+            if (line.TaxCategory != Domain.Enums.TaxCategoryCode.S && string.IsNullOrWhiteSpace(line.ExemptionReasonCode))
                 errors.Add($"Line {line.LineNumber}: category {line.TaxCategory} requires an exemption reason code.");
         }
 

@@ -11,5 +11,5 @@ namespace SaudiOperationsCRM.Application.Interfaces;
 public interface IFileStorage
 {
     Task<string> SaveAsync(Stream content, string fileName, string folder, CancellationToken cancellationToken = default);
-    Task<Stream> OpenAsync(string storedFileName, string folder, CancellationToken cancellationToken = default);
+    Task<Stream?> OpenAsync(string storedFileName, string folder, CancellationToken cancellationToken = default);
 }

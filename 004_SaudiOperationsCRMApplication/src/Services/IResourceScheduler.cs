@@ -19,7 +19,7 @@ public interface IResourceScheduler
     /// The exclude pair lets a source be checked while its own existing reservation is ignored, so
     /// a booking whose duration changes does not clash with itself.
     /// </summary>
-    Task EnsureAvailableAsync(int? driverId, int? vehicleId, DateTime startAt, DateTime endAt, string excludeSourceType, int? excludeSourceId, CancellationToken ct = default);
+    Task EnsureAvailableAsync(int? driverId, int? vehicleId, DateTime startAt, DateTime endAt, string? excludeSourceType, int? excludeSourceId, CancellationToken ct = default);
 
     Task ReserveAsync(
         DivisionCode division,

@@ -46,7 +46,7 @@ public class RentalBooking : BookingBase
     /// Re-exposes Charges as the shared base charge type for billing code; not mapped, because
     /// Charges already holds the stored rows.
     /// </summary>
-    [System.ComponentModel.DataAnnotations.Schema.NotMapped]
+    [global::System.ComponentModel.DataAnnotations.Schema.NotMapped]
     public override IEnumerable<BookingChargeBase> BillableCharges => Charges;
 
     private RentalBooking()

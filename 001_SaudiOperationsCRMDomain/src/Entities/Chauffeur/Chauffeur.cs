@@ -145,7 +145,7 @@ public class ChauffeurBooking : BookingBase
         // The licence is checked against the pickup day, not against EstimatedEndAt.
         driver.EnsureAssignable(DateOnly.FromDateTime(PickupAt));
 
-        if (vehicle.Status is VehicleStatus.OutOfService or VehicleStatus.Disposed)
+        if (vehicle.Status is VehicleStatus.OutOfService or VehicleStatus.Sold)
         {
             throw new BusinessRuleException("Vehicle.Unavailable", $"Vehicle {vehicle.PlateNumber} is {vehicle.Status}.");
         }

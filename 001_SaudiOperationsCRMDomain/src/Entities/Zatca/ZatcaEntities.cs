@@ -30,6 +30,11 @@ public class ZatcaInvoice : AuditableEntity
     public string? QrCodeBase64 { get; set; }
     public ZatcaStatus Status { get; set; }
     public string? LastError { get; set; }
+    public DateTime? IssueDateTime { get; set; }
+    public string CurrencyCode { get; set; } = "SAR";
+    public string? AccountingSellerName { get; set; }
+    public string? ValidationWarnings { get; set; }
+    public string? ValidationErrors { get; set; }
 
     /// <summary>
     /// Starts as an empty list, so submissions can be added without a null check.
@@ -50,6 +55,11 @@ public class ZatcaSubmission : AuditableEntity
     public string? RequestHash { get; set; }
     public int? HttpStatusCode { get; set; }
     public ZatcaStatus ResultStatus { get; set; }
+    public string? RequestJson { get; set; }
+    public string? ResponseJson { get; set; }
+    public string? ValidationResult { get; set; }
+    public string? ErrorsJson { get; set; }
+    public string? WarningsJson { get; set; }
 
     /// <summary>
     /// Null when no response is attached to this submission.
@@ -82,7 +92,6 @@ public class ZatcaCertificate : MasterEntity
     public DateTime? ValidTo { get; set; }
     public CertificateStatus Status { get; set; }
     public string? EncryptedSecret { get; set; }
-    public bool IsActive { get; set; }
 }
 
 public class ZatcaAuditLog : AuditableEntity

@@ -46,10 +46,10 @@ public sealed class AutoRentalController : AppController
     public async Task<IActionResult> Index([FromQuery] BookingFilter filter, CancellationToken ct)
     {
         PagedResult<BookingListItemDto> result = await _service.ListAsync(filter, ct);
-        // Tags the shared view with the AutoRental division, loads customers without companies for
-        // the filter, and passes whether the user holds AutoRental.Manage.
+        // Tags the shared view with the AutoRental division, loads every customer for the filter,
+        // and passes whether the user holds AutoRental.Manage.
         return View("~/Views/Shared/Bookings.cshtml", new BookingListViewModel(
-            DivisionCode.AutoRental, result, filter, await _customers.LookupAsync(includeCompanies: false, ct),
+            DivisionCode.AutoRental, result, filter, await _customers.LookupAsync(false, ct),
             User.Can("AutoRental.Manage")));
     }
 
@@ -62,7 +62,7 @@ public sealed class AutoRentalController : AppController
         // for example, 22:30 UTC on the 5th becomes 01:30 on the 6th, so the default pickup is
         // 09:00 on the 7th.
         DateTime pickup = _clock.UtcNow.AddHours(3).Date.AddDays(1).AddHours(9);
-        IReadOnlyList<LookupDto> customers = await _customers.LookupAsync(includeCompanies: true, ct);
+        IReadOnlyList<LookupDto> customers = await _customers.LookupAsync(true, ct);
         // Vehicles are found for a one-day window from the default pickup, with the
         // chauffeurVehicle flag false. The list is not worked out again if staff change the dates
         // on the form.

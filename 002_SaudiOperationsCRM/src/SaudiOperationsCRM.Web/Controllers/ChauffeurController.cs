@@ -45,10 +45,10 @@ public sealed class ChauffeurController : AppController
     public async Task<IActionResult> Index([FromQuery] BookingFilter filter, CancellationToken ct)
     {
         PagedResult<BookingListItemDto> result = await _service.ListAsync(filter, ct);
-        // Same shared bookings view as rentals, tagged with the Chauffeur division, with companies
-        // left out of the filter's customer list.
+        // Same shared bookings view as rentals, tagged with the Chauffeur division, with every
+        // customer in the filter's customer list.
         return View("~/Views/Shared/Bookings.cshtml", new BookingListViewModel(
-            DivisionCode.Chauffeur, result, filter, await _customers.LookupAsync(includeCompanies: false, ct),
+            DivisionCode.Chauffeur, result, filter, await _customers.LookupAsync(false, ct),
             User.Can("Chauffeur.Manage")));
     }
 
@@ -64,7 +64,7 @@ public sealed class ChauffeurController : AppController
         return View(new ChauffeurDetailsViewModel(
             booking,
             await _fleet.AvailableDriversAsync(booking.PickupAt, end, ct),
-            await _fleet.AvailableVehiclesAsync(booking.PickupAt, end, chauffeurVehicle: true, ct)));
+            await _fleet.AvailableVehiclesAsync(booking.PickupAt, end, chauffeurFleet: true, ct)));
     }
 
     [HasPermission("Chauffeur.Manage")]
@@ -73,7 +73,7 @@ public sealed class ChauffeurController : AppController
         // Next day at 08:00 after a three-hour shift of UTC; for example, 21:00 UTC on the 5th
         // becomes 00:00 on the 6th, so pickup is 08:00 on the 7th.
         DateTime pickup = _clock.UtcNow.AddHours(3).Date.AddDays(1).AddHours(8);
-        IReadOnlyList<LookupDto> customers = await _customers.LookupAsync(includeCompanies: true, ct);
+        IReadOnlyList<LookupDto> customers = await _customers.LookupAsync(true, ct);
         // Drivers and vehicles are found for a fixed four-hour window from the default pickup,
         // whatever duration staff later enter.
         IReadOnlyList<LookupDto> drivers = await _fleet.AvailableDriversAsync(pickup, pickup.AddHours(4), ct);

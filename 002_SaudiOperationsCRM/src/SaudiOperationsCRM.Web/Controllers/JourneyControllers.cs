@@ -44,7 +44,7 @@ public sealed class TravelController : AppController
     public async Task<IActionResult> Index([FromQuery] BookingFilter filter, CancellationToken ct = default)
     {
         var page = await _service.ListAsync(filter, ct);
-        var lookup = await _customers.LookupAsync(ct: ct);
+        var lookup = await _customers.LookupAsync(false, ct);
         return View("~/Views/Shared/Bookings.cshtml",
             new BookingListViewModel(DivisionCode.Travel, page, filter, lookup, User.Can("Travel.Manage")));
     }
@@ -55,9 +55,9 @@ public sealed class TravelController : AppController
     [HasPermission("Travel.Manage")]
     public async Task<IActionResult> Create(CancellationToken ct = default)
     {
-        // Only agent customers are offered for a new travel booking, while the list page loads the
+        // Only active customers are offered for a new travel booking, while the list page loads the
         // full customer lookup.
-        var customers = await _customers.LookupAsync(agentsOnly: true, ct);
+        var customers = await _customers.LookupAsync(true, ct);
         var airlines = await _service.AirlinesAsync(ct);
         var taxes = await _settings.TaxConfigurationsAsync(ct);
         return View(new TravelFormModel(customers, airlines, taxes));
@@ -142,7 +142,7 @@ public sealed class HotelChauffeurController : AppController
     public async Task<IActionResult> Index([FromQuery] BookingFilter filter, CancellationToken ct = default)
     {
         var page = await _service.ListAsync(filter, ct);
-        var lookup = await _customers.LookupAsync(ct: ct);
+        var lookup = await _customers.LookupAsync(false, ct);
         return View("~/Views/Shared/Bookings.cshtml",
             new BookingListViewModel(DivisionCode.HotelChauffeur, page, filter, lookup, User.Can("Hotel.Manage")));
     }
@@ -154,7 +154,7 @@ public sealed class HotelChauffeurController : AppController
     public async Task<IActionResult> Hotels(CancellationToken ct = default)
     {
         var hotels = await _service.HotelsAsync(ct);
-        var lookup = await _customers.LookupAsync(agentsOnly: true, ct);
+        var lookup = await _customers.LookupAsync(true, ct);
         return View(new HotelsViewModel(hotels, lookup));
     }
 
@@ -175,9 +175,8 @@ public sealed class HotelChauffeurController : AppController
         var firstTransfer = detail.Transfers.OrderBy(t => t.ScheduledAt).FirstOrDefault();
         var from = firstTransfer?.ScheduledAt ?? DateTime.UtcNow;
         var drivers = await _fleet.AvailableDriversAsync(from, from.AddHours(2), ct);
-        // The forHotel flag is set, so vehicles are queried for hotel use, and drivers are queried
-        // over the same window.
-        var vehicles = await _fleet.AvailableVehiclesAsync(from, from.AddHours(2), forHotel: true, ct);
+        // Vehicles come from the chauffeur fleet, and drivers are queried over the same window.
+        var vehicles = await _fleet.AvailableVehiclesAsync(from, from.AddHours(2), chauffeurFleet: true, ct);
         return View(new HotelDetailsViewModel(detail, drivers, vehicles));
     }
 
@@ -185,8 +184,8 @@ public sealed class HotelChauffeurController : AppController
     public async Task<IActionResult> Create(CancellationToken ct = default)
     {
         var hotels = await _service.HotelLookupAsync(ct);
-        // As with travel bookings, only agents are offered as billing customers.
-        var customers = await _customers.LookupAsync(agentsOnly: true, ct);
+        // As with travel bookings, only active customers are offered as billing customers.
+        var customers = await _customers.LookupAsync(true, ct);
         return View(new HotelBookingFormModel(hotels, customers));
     }
 
@@ -270,7 +269,7 @@ public sealed class OperationsController : AppController
     public async Task<IActionResult> Index([FromQuery] TransactionFilter filter, CancellationToken ct = default)
     {
         var page = await _queries.ListAsync(filter, ct);
-        var lookup = await _customers.LookupAsync(ct: ct);
+        var lookup = await _customers.LookupAsync(false, ct);
         return View(new TransactionsViewModel(page, filter, lookup));
     }
 }

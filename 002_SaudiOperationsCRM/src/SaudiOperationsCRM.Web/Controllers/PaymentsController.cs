@@ -84,10 +84,10 @@ public sealed class PaymentsController : AppController
         string? reference, string? bankName, string? notes, int? invoiceId, CancellationToken ct)
     {
         // With an invoice chosen, the full amount is allocated to it. Without one, allocations are
-        // null.
+        // null and automatic allocation is off, so the whole amount stays on account.
         IReadOnlyList<AllocationInput>? allocations = invoiceId is { } id ? new[] { new AllocationInput(id, amount) } : null;
         var receipt = await _dispatcher.SendAsync(new RecordPaymentCommand(
-            customerId, paymentDate, method, amount, reference, bankName, notes, allocations, AllowOverpaymentOnAccount: invoiceId is null), ct);
+            customerId, paymentDate, method, amount, reference, bankName, notes, allocations, AutoAllocate: invoiceId is not null), ct);
         // The redirect uses PaymentId from the command's result to open the receipt page.
         return Done($"Payment recorded. Receipt {receipt.ReceiptNumber}.", nameof(Receipt), new { id = receipt.PaymentId });
     }

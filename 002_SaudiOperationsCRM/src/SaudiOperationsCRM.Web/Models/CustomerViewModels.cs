@@ -40,7 +40,7 @@ public sealed class CustomerFormModel
     /// </summary>
     public CustomerCategory Category { get; set; } = CustomerCategory.Corporate;
     public int PaymentTermsDays { get; set; } = 30;
-    public PricingMode PricingMode { get; set; } = PricingMode.Category;
+    public PricingMode PricingMode { get; set; } = PricingMode.TaxExclusive;
     public string? Email { get; set; }
     public string? Mobile { get; set; }
     public string? AccountManagerName { get; set; }

@@ -208,11 +208,11 @@ public sealed class DatabaseSeeder
             var from = new DateOnly(2020, 7, 1);
             _db.TaxConfigurations.AddRange(
                 new TaxConfiguration { Code = "VAT-S-15", NameEn = "Standard rated 15%", NameAr = "خاضع للنسبة الأساسية 15%",
-                    Category = TaxCategoryCode.Standard, Rate = 0.15m, EffectiveFrom = from, IsDefault = true },
+                    Category = TaxCategoryCode.S, Rate = 0.15m, EffectiveFrom = from, IsDefault = true },
                 new TaxConfiguration { Code = "VAT-Z-INTL", NameEn = "Zero rated – international passenger transport", NameAr = "خاضع للنسبة الصفرية – النقل الدولي للركاب",
-                    Category = TaxCategoryCode.ZeroRated, Rate = 0m, ExemptionReasonCode = "VATEX-SA-33", ExemptionReason = "International transport of passengers", EffectiveFrom = from },
+                    Category = TaxCategoryCode.Z, Rate = 0m, ExemptionReasonCode = "VATEX-SA-33", ExemptionReason = "International transport of passengers", EffectiveFrom = from },
                 new TaxConfiguration { Code = "VAT-O", NameEn = "Out of scope", NameAr = "خارج نطاق الضريبة",
-                    Category = TaxCategoryCode.OutOfScope, Rate = 0m, ExemptionReasonCode = "VATEX-SA-OOS", ExemptionReason = "Not subject to VAT", EffectiveFrom = from });
+                    Category = TaxCategoryCode.O, Rate = 0m, ExemptionReasonCode = "VATEX-SA-OOS", ExemptionReason = "Not subject to VAT", EffectiveFrom = from });
             // Saved straight away so that the VAT-S-15 row has an id before the divisions
             // reference it.
             await _db.SaveChangesAsync(ct);
@@ -306,7 +306,7 @@ public sealed class DatabaseSeeder
             ("finance.manager", "Finance Manager (Demo)", Roles.FinanceManager),
             ("accountant", "Accountant (Demo)", Roles.Accountant),
             ("support", "Customer Support (Demo)", Roles.CustomerSupport),
-            ("viewer", "Read Only User (Demo)", Roles.ReadOnly),
+            ("viewer", "Read Only User (Demo)", Roles.ReadOnlyUser),
         };
 
         // An explicit, non-generic admin login replaces the generic demo admin.
@@ -346,8 +346,8 @@ public sealed class DatabaseSeeder
                 ("yasser.harthi", "Yasser Al-Harthi (Demo)", Roles.CustomerSupport),
                 ("ghada.sulami", "Ghada Al-Sulami (Demo)", Roles.CustomerSupport),
                 ("hamad.ruwaili", "Hamad Al-Ruwaili (Demo)", Roles.CustomerSupport),
-                ("amal.balawi", "Amal Al-Balawi (Demo)", Roles.ReadOnly),
-                ("auditor", "External Auditor (Demo)", Roles.ReadOnly),
+                ("amal.balawi", "Amal Al-Balawi (Demo)", Roles.ReadOnlyUser),
+                ("auditor", "External Auditor (Demo)", Roles.ReadOnlyUser),
             });
         }
 
@@ -454,9 +454,9 @@ public sealed class DatabaseSeeder
                 CrNumber: $"10109990{10 + i:D2}",
                 VatNumber: $"3{9_999_999_900_100L + i:D13}3",
                 Category: customer.Category,
-                PaymentTermsDays: customer.Terms, Pricing: customer.Pricing,
-                Email: $"accounts@customer{i + 1}.demo.local", Phone: $"+9665000001{i:D2}",
-                SalesManager: customer.Manager, CreditLimit: customer.Limit), ct);
+                PaymentTermsDays: customer.Terms, PricingMode: customer.Pricing,
+                Email: $"accounts@customer{i + 1}.demo.local", Mobile: $"+9665000001{i:D2}",
+                AccountManagerName: customer.Manager, InitialCreditLimit: customer.Limit), ct);
 
             // The main contact is passed true for both trailing flags. The extra desk contact
             // below uses false, true.
@@ -735,7 +735,7 @@ public sealed class DatabaseSeeder
         await TryAsync(() => _fleet.SetVehicleStatusAsync(rentalVehicles[^2], VehicleStatus.Maintenance, ct));
         await TryAsync(() => _fleet.SetVehicleStatusAsync(fleetVehicles[7], VehicleStatus.Maintenance, ct));
         await TryAsync(() => _fleet.SetDriverStatusAsync(chauffeurDrivers[^1], DriverStatus.OnLeave, ct));
-        await TryAsync(() => _fleet.SetDriverStatusAsync(hotelDrivers[^1], DriverStatus.Unavailable, ct));
+        await TryAsync(() => _fleet.SetDriverStatusAsync(hotelDrivers[^1], DriverStatus.Inactive, ct));
 
         // Must run after every other demo step, because it flags whole tables at the moment it
         // runs.
@@ -849,7 +849,7 @@ public sealed class DatabaseSeeder
             // Posts a manual credit of 750 to the ledger of the customer at position 2,
             // independent of any invoice.
             await TryAsync(() => _dispatcher.SendAsync(new PostLedgerAdjustmentCommand(activeIds[2],
-                Credit: true, Amount: 750, Description: "Goodwill credit for delayed pickup (demo)."), ct));
+                IsCredit: true, Amount: 750, Reason: "Goodwill credit for delayed pickup (demo)."), ct));
         }
 
         using (BackgroundUserContext.RunAs(As("accountant")))
@@ -1166,7 +1166,7 @@ public sealed class DatabaseSeeder
 
     /// <summary>
     /// Terms, Pricing and Limit are passed unchanged to customer registration, and Manager becomes
-    /// the sales manager. State defaults to Active.
+    /// the account manager. State defaults to Active.
     /// </summary>
     private sealed record DemoCustomer(string NameEn, string NameAr, CustomerCategory Category, int Terms,
         PricingMode Pricing, decimal Limit, string Contact, string Title, string District, string Manager, DemoState State = DemoState.Active);
@@ -1183,22 +1183,22 @@ public sealed class DatabaseSeeder
     /// </summary>
     private static readonly DemoCustomer[] DemoCustomers =
     {
-        new("[DEMO] Najd Horizon Contracting Co.", "شركة أفق نجد للمقاولات (تجريبي)", CustomerCategory.Corporate, 30, PricingMode.Expatriate, 750_000, "Faisal Demo-Contact", "Travel & Admin Manager", "Al Malqa", "Layla Al-Harbi (Demo)"),
-        new("[DEMO] Al-Wadi Petrochemical Services", "خدمات الوادي للبتروكيماويات (تجريبي)", CustomerCategory.Industrial, 45, PricingMode.Expatriate, 1_500_000, "Sara Sample-Contact", "Procurement Lead", "Al Olaya", "Fahad Al-Qahtani (Demo)"),
-        new("[DEMO] Diriyah Event Management LLC", "شركة الدرعية لإدارة الفعاليات (تجريبي)", CustomerCategory.Event, 30, PricingMode.Expatriate, 300_000, "Omar Example-Contact", "Events Director", "Diriyah", "Layla Al-Harbi (Demo)"),
-        new("[DEMO] Red Sands Medical Group", "مجموعة الرمال الحمراء الطبية (تجريبي)", CustomerCategory.Corporate, 60, PricingMode.Expatriate, 900_000, "Nora Test-Contact", "HR & Mobility Manager", "Al Sulimaniyah", "Fahad Al-Qahtani (Demo)"),
-        new("[DEMO] Qasr Hospitality Holding", "القصر القابضة للضيافة (تجريبي)", CustomerCategory.Hotel, 30, PricingMode.PerKilometer, 600_000, "Khalid Placeholder-Contact", "Guest Services Director", "Al Nakheel", "Lama Al-Subaie (Demo)"),
-        new("[DEMO] Tuwaiq Engineering Consultants", "طويق للاستشارات الهندسية (تجريبي)", CustomerCategory.Event, 15, PricingMode.Expatriate, 250_000, "Huda Fictional-Contact", "Office Manager", "Al Yasmin", "Layla Al-Harbi (Demo)"),
-        new("[DEMO] Ministry Liaison Services Office", "مكتب خدمات الاتصال الحكومي (تجريبي)", CustomerCategory.Government, 60, PricingMode.Expatriate, 2_000_000, "Abdulrahman Sample-Contact", "Protocol Officer", "Al Murabba", "Fahad Al-Qahtani (Demo)"),
-        new("[DEMO] Falcon Logistics Arabia", "فالكون للخدمات اللوجستية العربية (تجريبي)", CustomerCategory.Corporate, 30, PricingMode.Expatriate, 650_000, "Mona Example-Contact", "Fleet Coordinator", "Al Sulay", "Layla Al-Harbi (Demo)"),
-        new("[DEMO] Oasis Retail Group", "مجموعة الواحة للتجزئة (تجريبي)", CustomerCategory.Corporate, 45, PricingMode.Expatriate, 500_000, "Hassan Demo-Contact", "Executive Assistant", "Al Rabwah", "Fahad Al-Qahtani (Demo)"),
-        new("[DEMO] Al-Noor Education Holding", "النور القابضة للتعليم (تجريبي)", CustomerCategory.Event, 30, PricingMode.Expatriate, 220_000, "Aisha Test-Contact", "Admin Supervisor", "Al Nafel", "Layla Al-Harbi (Demo)"),
-        new("[DEMO] Granite Bay Resorts", "منتجعات خليج الجرانيت (تجريبي)", CustomerCategory.Hotel, 30, PricingMode.PerKilometer, 450_000, "Ziad Placeholder-Contact", "Front Office Manager", "Hittin", "Lama Al-Subaie (Demo)"),
-        new("[DEMO] Saudi Digital Ventures", "المشاريع الرقمية السعودية (تجريبي)", CustomerCategory.Industrial, 45, PricingMode.Expatriate, 1_200_000, "Rania Fictional-Contact", "Chief of Staff", "King Abdullah Financial District", "Fahad Al-Qahtani (Demo)"),
-        new("[DEMO] Desert Rose Pharmaceuticals", "صيدليات وردة الصحراء (تجريبي)", CustomerCategory.Corporate, 30, PricingMode.Expatriate, 400_000, "Majid Sample-Contact", "Travel Desk Lead", "Al Wurud", "Layla Al-Harbi (Demo)"),
-        new("[DEMO] Summit Construction Partners", "شركاء القمة للإنشاءات (تجريبي)", CustomerCategory.Event, 30, PricingMode.Expatriate, 180_000, "Bader Example-Contact", "Site Admin", "Al Aziziyah", "Fahad Al-Qahtani (Demo)", DemoState.Suspended),
-        new("[DEMO] Crescent Media House", "دار الهلال للإعلام (تجريبي)", CustomerCategory.Event, 30, PricingMode.Expatriate, 150_000, "Lina Demo-Contact", "Producer", "Al Mohammadiyah", "Layla Al-Harbi (Demo)", DemoState.Prospect),
-        new("[DEMO] Northern Gateway Mining", "بوابة الشمال للتعدين (تجريبي)", CustomerCategory.Corporate, 45, PricingMode.Expatriate, 800_000, "Saleh Test-Contact", "Mobility Manager", "Al Malqa", "Fahad Al-Qahtani (Demo)", DemoState.Prospect),
+        new("[DEMO] Najd Horizon Contracting Co.", "شركة أفق نجد للمقاولات (تجريبي)", CustomerCategory.Corporate, 30, PricingMode.TaxExclusive, 750_000, "Faisal Demo-Contact", "Travel & Admin Manager", "Al Malqa", "Layla Al-Harbi (Demo)"),
+        new("[DEMO] Al-Wadi Petrochemical Services", "خدمات الوادي للبتروكيماويات (تجريبي)", CustomerCategory.Industrial, 45, PricingMode.TaxExclusive, 1_500_000, "Sara Sample-Contact", "Procurement Lead", "Al Olaya", "Fahad Al-Qahtani (Demo)"),
+        new("[DEMO] Diriyah Event Management LLC", "شركة الدرعية لإدارة الفعاليات (تجريبي)", CustomerCategory.Event, 30, PricingMode.TaxExclusive, 300_000, "Omar Example-Contact", "Events Director", "Diriyah", "Layla Al-Harbi (Demo)"),
+        new("[DEMO] Red Sands Medical Group", "مجموعة الرمال الحمراء الطبية (تجريبي)", CustomerCategory.Corporate, 60, PricingMode.TaxExclusive, 900_000, "Nora Test-Contact", "HR & Mobility Manager", "Al Sulimaniyah", "Fahad Al-Qahtani (Demo)"),
+        new("[DEMO] Qasr Hospitality Holding", "القصر القابضة للضيافة (تجريبي)", CustomerCategory.Hotel, 30, PricingMode.TaxInclusive, 600_000, "Khalid Placeholder-Contact", "Guest Services Director", "Al Nakheel", "Lama Al-Subaie (Demo)"),
+        new("[DEMO] Tuwaiq Engineering Consultants", "طويق للاستشارات الهندسية (تجريبي)", CustomerCategory.Event, 15, PricingMode.TaxExclusive, 250_000, "Huda Fictional-Contact", "Office Manager", "Al Yasmin", "Layla Al-Harbi (Demo)"),
+        new("[DEMO] Ministry Liaison Services Office", "مكتب خدمات الاتصال الحكومي (تجريبي)", CustomerCategory.Government, 60, PricingMode.TaxExclusive, 2_000_000, "Abdulrahman Sample-Contact", "Protocol Officer", "Al Murabba", "Fahad Al-Qahtani (Demo)"),
+        new("[DEMO] Falcon Logistics Arabia", "فالكون للخدمات اللوجستية العربية (تجريبي)", CustomerCategory.Corporate, 30, PricingMode.TaxExclusive, 650_000, "Mona Example-Contact", "Fleet Coordinator", "Al Sulay", "Layla Al-Harbi (Demo)"),
+        new("[DEMO] Oasis Retail Group", "مجموعة الواحة للتجزئة (تجريبي)", CustomerCategory.Corporate, 45, PricingMode.TaxExclusive, 500_000, "Hassan Demo-Contact", "Executive Assistant", "Al Rabwah", "Fahad Al-Qahtani (Demo)"),
+        new("[DEMO] Al-Noor Education Holding", "النور القابضة للتعليم (تجريبي)", CustomerCategory.Event, 30, PricingMode.TaxExclusive, 220_000, "Aisha Test-Contact", "Admin Supervisor", "Al Nafel", "Layla Al-Harbi (Demo)"),
+        new("[DEMO] Granite Bay Resorts", "منتجعات خليج الجرانيت (تجريبي)", CustomerCategory.Hotel, 30, PricingMode.TaxInclusive, 450_000, "Ziad Placeholder-Contact", "Front Office Manager", "Hittin", "Lama Al-Subaie (Demo)"),
+        new("[DEMO] Saudi Digital Ventures", "المشاريع الرقمية السعودية (تجريبي)", CustomerCategory.Industrial, 45, PricingMode.TaxExclusive, 1_200_000, "Rania Fictional-Contact", "Chief of Staff", "King Abdullah Financial District", "Fahad Al-Qahtani (Demo)"),
+        new("[DEMO] Desert Rose Pharmaceuticals", "صيدليات وردة الصحراء (تجريبي)", CustomerCategory.Corporate, 30, PricingMode.TaxExclusive, 400_000, "Majid Sample-Contact", "Travel Desk Lead", "Al Wurud", "Layla Al-Harbi (Demo)"),
+        new("[DEMO] Summit Construction Partners", "شركاء القمة للإنشاءات (تجريبي)", CustomerCategory.Event, 30, PricingMode.TaxExclusive, 180_000, "Bader Example-Contact", "Site Admin", "Al Aziziyah", "Fahad Al-Qahtani (Demo)", DemoState.Suspended),
+        new("[DEMO] Crescent Media House", "دار الهلال للإعلام (تجريبي)", CustomerCategory.Event, 30, PricingMode.TaxExclusive, 150_000, "Lina Demo-Contact", "Producer", "Al Mohammadiyah", "Layla Al-Harbi (Demo)", DemoState.Prospect),
+        new("[DEMO] Northern Gateway Mining", "بوابة الشمال للتعدين (تجريبي)", CustomerCategory.Corporate, 45, PricingMode.TaxExclusive, 800_000, "Saleh Test-Contact", "Mobility Manager", "Al Malqa", "Fahad Al-Qahtani (Demo)", DemoState.Prospect),
     };
 
     /// <summary>

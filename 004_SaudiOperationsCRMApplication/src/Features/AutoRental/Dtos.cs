@@ -47,21 +47,8 @@ public sealed record RentalDetailDto(
     string? Notes,
     int? ServiceTransactionId,
     IReadOnlyList<ChargeDto> Charges,
-    RentalAgreementDto Agreement,
+    RentalAgreementDto? Agreement,
     IReadOnlyList<StatusHistoryDto> History);
-
-public sealed record CreateRentalRequest(
-    int CustomerId,
-    int VehicleId,
-    string PickupLocation,
-    string DropoffLocation,
-    DateTime StartAt,
-    DateTime EndAt,
-    RentalRateType RateType,
-    decimal DiscountAmount = 0,
-    decimal? NegotiatedRate = null,
-    string? CustomerReference = null,
-    string? Notes = null);
 
 /// <summary>
 /// Unsent fields fall back to no deposit, a "Cash" method and a custody id of 0.

@@ -32,5 +32,5 @@ public interface IRentalService
     /// result object.
     /// </summary>
     Task<CompletionResultDto> CompleteAsync(int id, int? odometerIn, int? fuelInPercent, CancellationToken ct = default);
-    Task CancelAsync(int id, string reason, CancellationToken ct = default);
+    Task CancelAsync(int id, string? reason, CancellationToken ct = default);
 }

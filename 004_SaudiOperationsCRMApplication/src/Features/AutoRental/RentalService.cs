@@ -52,7 +52,7 @@ public sealed class RentalService : IRentalService
         if (f.CustomerId != null) q = q.Where(b => b.CorporateCustomerId == f.CustomerId);
         // The status filter compares the enum's integer value, so callers pass numeric status
         // codes.
-        if (f.Status != null) q = q.Where(b => (int)b.Status == f.Status);
+        if (f.Status != null) q = q.Where(b => b.Status == f.Status);
         if (f.From is { } fromDate)
         {
             // The From date is inclusive: it becomes midnight at the start of that day.
@@ -113,7 +113,7 @@ public sealed class RentalService : IRentalService
                     ?? throw new NotFoundException(nameof(Vehicle), r.VehicleId);
                 // Vehicle availability for the requested window is checked before a booking number
                 // is drawn or anything is added.
-                await _scheduler.EnsureAvailableAsync(null, vehicle.Id, r.StartAt, r.EndAt, ct: t);
+                await _scheduler.EnsureAvailableAsync(null, vehicle.Id, r.StartAt, r.EndAt, null, null, t);
                 var booking = RentalBooking.Create(await _numbers.NextAsync("RNT", t), customer, vehicle, r.PickupLocation,
                     r.DropoffLocation, r.StartAt, r.EndAt, r.RateType, r.NegotiatedRate, r.DiscountAmount);
                 booking.CustomerReference = r.CustomerReference; booking.Notes = r.Notes;
@@ -125,7 +125,7 @@ public sealed class RentalService : IRentalService
                 // why there are two saves, and both sit inside the same transaction callback.
                 await _db.SaveChangesAsync(t);
                 await _scheduler.ReserveAsync(DivisionCode.AutoRental, nameof(RentalBooking), booking.Id, booking.BookingNumber,
-                    vehicleId: vehicle.Id, from: r.StartAt, to: r.EndAt, ct: t);
+                    driverId: null, vehicleId: vehicle.Id, startAt: r.StartAt, endAt: r.EndAt, ct: t);
                 // The activity entry is written on the customer and persisted by the second save.
                 customer.LogActivity("RentalBooked", $"Auto rental {booking.BookingNumber} – {vehicle.DisplayName}.");
                 await _db.SaveChangesAsync(t);

@@ -12,7 +12,6 @@ using SaudiOperationsCRM.Application.Behaviors;
 using SaudiOperationsCRM.Application.Common;
 using SaudiOperationsCRM.Application.Interfaces;
 using SaudiOperationsCRM.Application.Messaging;
-using SaudiOperationsCRM.Application.Features.Shared;
 using SaudiOperationsCRM.Domain.Entities.Billing;
 using SaudiOperationsCRM.Domain.Entities.Crm;
 using SaudiOperationsCRM.Domain.Entities.Operations;
@@ -32,19 +31,20 @@ namespace SaudiOperationsCRM.Application.Features.Billing;
 /// Individual customers have no CorporateCustomer row, so their transactions
 /// stay pending here.
 /// </summary>
+[RequirePermission("Billing.Generate")]
 public sealed record GenerateMonthlyInvoicesCommand(int Year, int Month)
     : ITransactionalCommand<IReadOnlyList<MonthlyBillingResult>>;
 
 /// <summary>
-/// Either InvoiceReference and GrandTotal come from a created invoice with SkippedReason null, or
-/// the reference is null, the total is 0 and SkippedReason holds the exception message.
+/// Either InvoiceReference and GrandTotal come from a created invoice with Error null, or
+/// the reference is null, the total is 0 and Error holds the exception message.
 /// </summary>
 public sealed record MonthlyBillingResult(
     int CorporateCustomerId,
     string CustomerName,
     string? InvoiceReference,
     decimal GrandTotal,
-    string? SkippedReason);
+    string? Error);
 
 public sealed class GenerateMonthlyInvoicesHandler
     : ICommandHandler<GenerateMonthlyInvoicesCommand, IReadOnlyList<MonthlyBillingResult>>
@@ -68,10 +68,10 @@ public sealed class GenerateMonthlyInvoicesHandler
         var from = period.Start.ToDateTime(TimeOnly.MinValue);
         var to = period.End.AddDays(1).ToDateTime(TimeOnly.MinValue);
 
-        // Group pending, approved transactions by corporate customer.
+        // Group pending, active transactions by corporate customer.
         var customerIds = await _db.ServiceTransactions
             .Where(t => t.BillingStatus == BillingStatus.Pending
-                     && t.Status == OperationStatus.Approved
+                     && t.Status == TransactionStatus.Active
                      && t.ServiceDate >= from && t.ServiceDate < to)
             .Select(t => new { t.CorporateCustomerId, t.CorporateCustomer!.NameEn })
             .Distinct()
@@ -138,9 +138,9 @@ public sealed class MarkOverdueInvoicesHandler : ICommandHandler<MarkOverdueInvo
         // checks cannot disagree across midnight.
         var today = _clock.TodayInRiyadh;
 
-        // Only Unpaid and PartiallyPaid invoices with a set due date that is past.
+        // Only Issued and PartiallyPaid invoices with a set due date that is past.
         var invoices = await _db.Invoices
-            .Where(i => (i.Status == InvoiceStatus.Unpaid
+            .Where(i => (i.Status == InvoiceStatus.Issued
                        || i.Status == InvoiceStatus.PartiallyPaid)
                      && i.DueDate < today
                      && i.BalanceDue > 0)

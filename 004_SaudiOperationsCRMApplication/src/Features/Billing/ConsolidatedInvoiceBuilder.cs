@@ -61,7 +61,7 @@ public sealed class ConsolidatedInvoiceBuilder
         var to = period.End.AddDays(1).ToDateTime(TimeOnly.MinValue);
         // Only jobs not yet linked to any invoice qualify, and they come back ordered by service
         // date so the caller adds them in date order.
-        var transactions = await (tracking ? _db.ServiceTransactions.Include((ServiceTransaction t) => t.Lines) : _db.ServiceTransactions.Include((ServiceTransaction t) => t.Lines).AsNoTracking()).Where((ServiceTransaction t) => t.CorporateCustomerId == customerId && t.Status == ServiceTransactionStatus.COMPLETED && t.BillingStatus == BillingStatus.UNBILLED && t.InvoiceId == null && t.ServiceDate >= from && t.ServiceDate < to).OrderBy((ServiceTransaction t) => t.ServiceDate).ToListAsync(ct);
+        var transactions = await (tracking ? _db.ServiceTransactions.Include((ServiceTransaction t) => t.Lines) : _db.ServiceTransactions.Include((ServiceTransaction t) => t.Lines).AsNoTracking()).Where((ServiceTransaction t) => t.CorporateCustomerId == customerId && t.Status == TransactionStatus.Active && t.BillingStatus == BillingStatus.Pending && t.InvoiceId == null && t.ServiceDate >= from && t.ServiceDate < to).OrderBy((ServiceTransaction t) => t.ServiceDate).ToListAsync(ct);
         if (transactions.Count == 0)
         {
             throw new BusinessRuleException("Billing.NothingToBill", $"No completed, unbilled transactions for {customer.NameEn} between {period.Start:dd/MM/yyyy} and {period.End:dd/MM/yyyy}.");
@@ -69,10 +69,10 @@ public sealed class ConsolidatedInvoiceBuilder
         var dictionary = await _db.BusinessDivisions.AsNoTracking().ToDictionaryAsync((BusinessDivision d) => d.Id, ct);
         // Prefers the default billing address, otherwise the first destination address. If neither
         // exists, the draft gets a null address line.
-        var address = customer.Addresses.FirstOrDefault((CustomerAddress a) => a.Type == AddressType.BILLING && a.IsDefault) ?? customer.Addresses.FirstOrDefault((CustomerAddress a) => a.Type == AddressType.DESTINATION);
+        var address = customer.Addresses.FirstOrDefault((CustomerAddress a) => a.Type == AddressType.Billing && a.IsDefault) ?? customer.Addresses.FirstOrDefault((CustomerAddress a) => a.Type == AddressType.Shipping);
         // Without an invoice date, the clock's Riyadh today is used. The customer's outstanding
         // balance is taken as it stands at build time.
-        Invoice draft = Invoice.CreateDraft(draftReference, company, customer, period, billingPeriodId, invoiceDate ?? _clock.TodayInRiyadh, customer.OutstandingBalance, address?.SingleLine, ZatcaInvoiceType.STANDARD);
+        Invoice draft = Invoice.CreateDraft(draftReference, company, customer, period, billingPeriodId, invoiceDate ?? _clock.TodayInRiyadh, customer.OutstandingBalance, address?.SingleLine, ZatcaInvoiceType.Standard);
         return (draft, customer, company, transactions, dictionary);
     }
 }

@@ -9,6 +9,7 @@ using SaudiOperationsCRM.Application.Behaviors;
 using SaudiOperationsCRM.Application.Interfaces;
 using SaudiOperationsCRM.Application.Messaging;
 using SaudiOperationsCRM.Domain.Entities.Billing;
+using SaudiOperationsCRM.Domain.Enums;
 using SaudiOperationsCRM.Domain.Exceptions;
 using SaudiOperationsCRM.Domain.Interfaces;
 using SaudiOperationsCRM.Domain.ValueObjects;
@@ -32,7 +33,7 @@ public sealed class GenerateConsolidatedInvoiceHandler : ICommandHandler<Generat
 
         // One unissued invoice per customer per period.
         var openDraft = await _db.Invoices.Where(i => i.CorporateCustomerId == cmd.CustomerId
-                && (i.Status == InvoiceStatus.Draft || i.Status == InvoiceStatus.Submitted || i.Status == InvoiceStatus.Approved)
+                && (i.Status == InvoiceStatus.Draft || i.Status == InvoiceStatus.PendingApproval || i.Status == InvoiceStatus.Approved)
                 && i.PeriodStart <= period.End && i.PeriodEnd >= period.Start)
             .Select(i => i.DraftReference).FirstOrDefaultAsync(ct);
         // Overlap is inclusive at both ends: an open invoice for 1–31 Jan blocks a new 31 Jan–28
@@ -45,7 +46,7 @@ public sealed class GenerateConsolidatedInvoiceHandler : ICommandHandler<Generat
         // division id below.
         var (invoice, _, company, transactions, divisions) = await _builder.BuildAsync(
             cmd.CustomerId, period, cmd.BillingPeriodId, cmd.InvoiceDate,
-            await _numbers.NextAsync("DRF", ct), includeSetup: true, ct);
+            await _numbers.NextAsync("DRF", ct), tracking: true, ct);
 
         invoice.Notes = cmd.Notes;
         // A document with any live commercial data in it is not demo.
@@ -77,6 +78,6 @@ public sealed class GenerateConsolidatedInvoiceHandler : ICommandHandler<Generat
 
         // The detail is returned with an empty collection, no void record and billing data left
         // out.
-        return BillingMappings.ToDetail(invoice, company, [], void_: null, includeBilling: false);
+        return BillingMappings.ToDetail(invoice, company, [], null);
     }
 }

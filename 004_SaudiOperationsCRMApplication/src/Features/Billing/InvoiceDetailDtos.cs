@@ -85,7 +85,7 @@ public static class BillingMappings
                     l.TaxableAmount, l.VatAmount, l.LineTotal)).ToList(),
             i.TaxBreakdowns.Select(t => new TaxBreakdownDto(t.TaxCategory, t.VatRate, t.TaxableAmount,
                 t.VatAmount, t.ExemptionReason)).ToList(),
-            i.DivisionSubtotals().Select(d => new DivisionSubtotalDto(d.Division, d.DivisionName,
+            i.DivisionSubtotals().Select(d => new DivisionSubtotalDto(d.Code, d.Name,
                 d.Taxable, d.Vat, d.Total)).ToList(),
             payments,
             i.SubmittedBy, i.SubmittedAt, i.ApprovedBy, i.ApprovedAt, i.IssuedBy, i.IssuedAt,

@@ -68,11 +68,11 @@ public sealed class InvoiceQueries : IInvoiceQueries
 
         // Null when no tax-invoice QR record is stored for this id.
         var qr = await _db.ZatcaInvoices.AsNoTracking()
-            .Where(z => z.DocumentType == SaudiDocumentType.TaxInvoice && z.DocumentId == id)
+            .Where(z => z.DocumentType == ZatcaDocumentType.Invoice && z.DocumentId == id)
             .Select(z => z.QrCodeBase64)
             .FirstOrDefaultAsync(ct);
 
-        return BillingMappings.ToDetail(invoice, invoice.Company, payments, qr, withLines: false);
+        return BillingMappings.ToDetail(invoice, invoice.Company, payments, qr);
     }
 
     public async Task<(byte[] Content, string FileName)> GetPdfAsync(int id, CancellationToken ct = default)

@@ -166,11 +166,11 @@ public sealed class InvoiceWorkflowHandlers(
         await db.SaveChangesAsync(ct);
 
         // ZATCA (3.13 / 5) — record the clearance/reporting outcome.
-        var zatcaResult = await zatca.ProcessAsync(ZatcaDocumentType.TaxInvoice, invoice.Id, ct);
-        // A NotApplicable result records which integration mode skipped submission; any other
+        var zatcaResult = await zatca.ProcessAsync(ZatcaDocumentType.Invoice, invoice.Id, ct);
+        // A NotSubmitted result records which integration mode skipped submission; any other
         // result records the status name itself.
         invoice.SetZatcaStatus(zatcaResult,
-            zatcaResult == ZatcaStatus.NotApplicable
+            zatcaResult == ZatcaStatus.NotSubmitted
                 ? $"Not submitted to ZATCA for clearance/reporting (integration mode: {zatca.Mode})."
                 : $"ZATCA status: {zatcaResult}.");
         await db.SaveChangesAsync(ct);

@@ -10,7 +10,7 @@ namespace SaudiOperationsCRM.Application.Features.Chauffeur;
 public sealed record CreateChauffeurRequest(
     int CustomerId,
     string PassengerName,
-    string PassengerMobile,
+    string? PassengerMobile,
     int PassengerCount,
     string PickupLocation,
     string DropoffLocation,

@@ -23,5 +23,5 @@ public interface IChauffeurService
     /// Unlike rental completion, takes no odometer or fuel readings.
     /// </summary>
     Task<CompletionResultDto> CompleteAsync(int id, CancellationToken ct = default);
-    Task CancelAsync(int id, string reason, CancellationToken ct = default);
+    Task CancelAsync(int id, string? reason, CancellationToken ct = default);
 }

@@ -4,8 +4,6 @@
  */
 using Microsoft.EntityFrameworkCore;
 using SaudiOperationsCRM.Application.Common;
-using SaudiOperationsCRM.Application.Common.Authorization;
-using SaudiOperationsCRM.Application.Common.Persistence;
 using SaudiOperationsCRM.Domain.Enums;
 
 namespace SaudiOperationsCRM.Application.Features.Customers;

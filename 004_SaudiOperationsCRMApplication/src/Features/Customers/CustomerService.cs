@@ -83,7 +83,7 @@ public sealed class CustomerService : ICustomerService
         // When activeOnly is false the condition is true for every row, so all statuses are
         // returned.
         return await db.CorporateCustomers.AsNoTracking()
-            .Where(c => !activeOnly || c.Status == CorporateCustomerStatus.Active)
+            .Where(c => !activeOnly || c.Status == CustomerStatus.Active)
             .OrderBy(c => c.NameEn)
             .Select(c => new LookupDto(c.Id, c.NameEn, c.NameAr, c.CustomerCode))
             .ToListAsync(ct);
@@ -98,11 +98,11 @@ public sealed class CustomerService : ICustomerService
             .Include(x => x.CreditLimits).Include(x => x.Notes).Include(x => x.Documents)
             .AsSplitQuery().FirstOrDefaultAsync(x => x.Id == id, ct)
             ?? throw new NotFoundException("CorporateCustomer", id);
-        // Held is the total of active transactions still billed as New or Locked. The nullable
+        // Held is the total of active transactions still Pending or Locked on a draft. The nullable
         // cast makes an empty set sum to null, which becomes 0.
         decimal held = await db.ServiceTransactions
             .Where(t => t.CorporateCustomerId == id && t.Status == TransactionStatus.Active
-                        && (t.BillingStatus == ServiceBillingStatus.New || t.BillingStatus == ServiceBillingStatus.Locked))
+                        && (t.BillingStatus == BillingStatus.Pending || t.BillingStatus == BillingStatus.Locked))
             .SumAsync(t => (decimal?)t.TotalAmount, ct) ?? 0m;
         // The ceiling is the limit in force on today's date in Riyadh, not the latest entry in the
         // history.
@@ -286,7 +286,7 @@ public sealed class CustomerService : ICustomerService
         return doc.Id;
     }
 
-    public async Task<(Stream Content, string FileName, string ContentType)> DownloadDocumentAsync(int customerId,
+    public async Task<(Stream Stream, string FileName, string ContentType)> DownloadDocumentAsync(int customerId,
         int documentId, CancellationToken ct = default)
     {
         // Matching on both ids means a document id that belongs to another customer yields

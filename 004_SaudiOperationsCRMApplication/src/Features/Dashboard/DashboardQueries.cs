@@ -50,7 +50,7 @@ public sealed class DashboardQueries(IApplicationDbContext db, IClock clock) : I
 
         // ---- Revenue + counts per service line (grouped queries) ----
         var tx = db.ServiceTransactions.AsNoTracking()
-            .Where(t => t.Status == TransactionStatus.Completed);
+            .Where(t => t.Status == TransactionStatus.Active);
         if (f.CustomerId is { } cid) tx = tx.Where(t => t.CorporateCustomerId == cid);
         if (f.Division is { } div) tx = tx.Where(t => t.BusinessDivision.Code == div);
         // Service type is a substring match, not an equality test.
@@ -124,11 +124,11 @@ public sealed class DashboardQueries(IApplicationDbContext db, IClock clock) : I
             .OrderByDescending(l => l.EffectiveFrom).Select(l => l.Amount).FirstOrDefault())
             .ToListAsync(ct);
 
-        var exposure = await custs.SumAsync(c => c.OutstandingBalance, ct) ?? 0m;
+        var exposure = await custs.SumAsync(c => c.OutstandingBalance, ct);
         // This reuses tx without the date window, so it counts every matching completed
-        // transaction whose billing status is NotBilled or Invoiced, at its gross amount.
-        var unbilledAmt = await tx.Where(t => t.BillingStatus == BillingStatus.NotBilled || t.BillingStatus == BillingStatus.Invoiced)
-                                  .SumAsync(t => t.TotalAmount, ct) ?? 0m;
+        // transaction not yet invoiced (Pending, or Locked on a draft), at its gross amount.
+        var unbilledAmt = await tx.Where(t => t.BillingStatus == BillingStatus.Pending || t.BillingStatus == BillingStatus.Locked)
+                                  .SumAsync(t => t.TotalAmount, ct);
         var creditLimit = limits.Sum();
         // Exposure is the active customers' outstanding balances plus that unbilled amount.
         var exposureTotal = exposure + unbilledAmt;
@@ -162,10 +162,10 @@ public sealed class DashboardQueries(IApplicationDbContext db, IClock clock) : I
             kpis,
 
             await unbilled.CountAsync(ct),
-            await unbilled.SumAsync(i => i.GrandTotal, ct) ?? 0m,
-            await issued.SumAsync(i => i.BalanceDue, ct) ?? 0m,
-            await pay.SumAsync(p => p.Amount, ct) ?? 0m,
-            await issued.Where(i => i.DueDate < today).SumAsync(i => i.BalanceDue, ct) ?? 0m,
+            await unbilled.SumAsync(i => i.GrandTotal, ct),
+            await issued.SumAsync(i => i.BalanceDue, ct),
+            await pay.SumAsync(p => p.Amount, ct),
+            await issued.Where(i => i.DueDate < today).SumAsync(i => i.BalanceDue, ct),
 
             creditLimit,
             exposureTotal,
@@ -209,7 +209,7 @@ public sealed class DashboardQueries(IApplicationDbContext db, IClock clock) : I
                          && (st == null || b.Status == st));
             var total = await q.CountAsync(ct);
             var open  = await q.CountAsync(b => b.Status == BookingStatus.Confirmed, ct);
-            result[DivisionCode.ChauffeurServices] = (total, open);
+            result[DivisionCode.Chauffeur] = (total, open);
         }
         // Travel — Segments DepartureAt|CorporateCustomerId
         {
@@ -221,7 +221,7 @@ public sealed class DashboardQueries(IApplicationDbContext db, IClock clock) : I
                          && (st == null || b.Status == st));
             var total = await q.CountAsync(ct);
             var open  = await q.CountAsync(b => b.Status == BookingStatus.Confirmed, ct);
-            result[DivisionCode.VisaTravel] = (total, open);
+            result[DivisionCode.Travel] = (total, open);
         }
         // Hotel — Transfers ScheduledAt|CorporateCustomerId
         {
@@ -259,11 +259,12 @@ public sealed class DashboardQueries(IApplicationDbContext db, IClock clock) : I
             .Where(b => cid == null || b.CorporateCustomerId == cid)
             .Select(b => new UpcomingBookingDto(
                 DivisionCode.AutoRental,
-                b.StartAt,
                 b.Id,
-                b.BookingNumber, b.CorporateCustomerId,
+                b.BookingNumber,
                 b.CorporateCustomer.NameEn,
-                b.Status == BookingStatus.Confirmed ? WorkStatus.Confirmed : WorkStatus.PendingApproval))
+                b.StartAt,
+                b.PickupLocation,
+                b.Status))
             .ToListAsync(ct);
 
         // Chauffeur
@@ -272,12 +273,13 @@ public sealed class DashboardQueries(IApplicationDbContext db, IClock clock) : I
             .Where(b => b.PickupAt >= now && b.PickupAt <= horizon)
             .Where(b => cid == null || b.CorporateCustomerId == cid)
             .Select(b => new UpcomingBookingDto(
-                DivisionCode.ChauffeurServices,
-                b.PickupAt,
+                DivisionCode.Chauffeur,
                 b.Id,
-                b.BookingNumber, b.CorporateCustomerId,
+                b.BookingNumber,
                 b.CorporateCustomer.NameEn,
-                b.Status == BookingStatus.Confirmed ? WorkStatus.Confirmed : WorkStatus.PendingApproval))
+                b.PickupAt,
+                b.PickupLocation,
+                b.Status))
             .ToListAsync(ct);
 
         // Travel
@@ -286,12 +288,13 @@ public sealed class DashboardQueries(IApplicationDbContext db, IClock clock) : I
             .Where(b => b.Segments.Min(s => s.DepartureAt) >= now && b.Segments.Min(s => s.DepartureAt) <= horizon)
             .Where(b => cid == null || b.CorporateCustomerId == cid)
             .Select(b => new UpcomingBookingDto(
-                DivisionCode.VisaTravel,
-                b.Segments.Min(s => s.DepartureAt),
+                DivisionCode.Travel,
                 b.Id,
-                b.BookingNumber, b.CorporateCustomerId,
+                b.BookingNumber,
                 b.CorporateCustomer.NameEn,
-                b.Status == BookingStatus.Confirmed ? WorkStatus.Confirmed : WorkStatus.PendingApproval))
+                b.Segments.Min(s => s.DepartureAt),
+                "PNR " + b.Pnr,
+                b.Status))
             .ToListAsync(ct);
 
         // Hotel
@@ -301,11 +304,12 @@ public sealed class DashboardQueries(IApplicationDbContext db, IClock clock) : I
             .Where(b => cid == null || b.CorporateCustomerId == cid)
             .Select(b => new UpcomingBookingDto(
                 DivisionCode.HotelChauffeur,
-                b.Transfers.Min(x => x.ScheduledAt),
                 b.Id,
-                b.BookingNumber, b.CorporateCustomerId,
+                b.BookingNumber,
                 b.CorporateCustomer.NameEn,
-                b.Status == BookingStatus.Confirmed ? WorkStatus.Confirmed : WorkStatus.PendingApproval))
+                b.Transfers.Min(x => x.ScheduledAt),
+                b.Hotel.NameEn,
+                b.Status))
             .ToListAsync(ct);
 
         // The four lists are merged in memory, sorted by scheduled time across divisions, and cut
@@ -357,8 +361,8 @@ public sealed class DashboardQueries(IApplicationDbContext db, IClock clock) : I
                 .Sum(r => r.Revenue);
 
             var rental = Sum(DivisionCode.AutoRental);
-            var chauf = Sum(DivisionCode.ChauffeurServices);
-            var travel = Sum(DivisionCode.VisaTravel);
+            var chauf = Sum(DivisionCode.Chauffeur);
+            var travel = Sum(DivisionCode.Travel);
             var hotel = Sum(DivisionCode.HotelChauffeur);
 
             // The label uses the invariant culture so month names do not follow the server locale,

@@ -121,7 +121,7 @@ public sealed class FleetService : IFleetService
         // A null chauffeurFleet returns both fleets. Results are ordered by category daily rate,
         // cheapest first.
         return await _db.Vehicles.AsNoTracking()
-            .Where(v => v.Status != VehicleStatus.UnderMaintenance && v.Status != VehicleStatus.OutOfService
+            .Where(v => v.Status != VehicleStatus.Maintenance && v.Status != VehicleStatus.OutOfService
                         && !busy.Contains(v.Id) && (chauffeurFleet == null || v.IsChauffeurFleet == chauffeurFleet))
             .OrderBy(v => v.VehicleCategory.DailyRate)
             .Select(v => new LookupDto(v.Id, $"{v.Make} {v.Model} ({v.PlateNumber})", v.PlateNumberAr, v.VehicleCategory.NameEn))

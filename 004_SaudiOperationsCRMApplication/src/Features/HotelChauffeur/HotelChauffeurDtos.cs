@@ -9,9 +9,9 @@ namespace SaudiOperationsCRM.Application.Features.HotelChauffeur;
 public sealed record GuestDto(
     int Id,
     string FullName,
-    string Mobile,
-    string RoomNumber,
-    string ReferenceNumber);
+    string? Mobile,
+    string? RoomNumber,
+    string? ReferenceNumber);
 
 /// <summary>
 /// Guest, Driver and Vehicle are plain text rather than ids.
@@ -22,10 +22,10 @@ public sealed record TransferDto(
     string Pickup,
     string Dropoff,
     DateTime ScheduledAt,
-    string FlightNumber,
-    string Guest,
-    string Driver,
-    string Vehicle,
+    string? FlightNumber,
+    string? Guest,
+    string? Driver,
+    string? Vehicle,
     decimal Price,
     BookingStatus Status);
 

@@ -80,7 +80,7 @@ public sealed class HotelService(IApplicationDbContext db, IUnitOfWork uow, IDoc
         // and 1 × 50 − 0 give 240, with no tax added.
         return q.OrderByDescending(b => b.Id)
             .Select(b => new BookingListItemDto(b.Id, b.BookingNumber, b.CorporateCustomerId,
-                b.CorporateCustomer.NameEn, DivisionCode.Hotel, b.Transfers.OrderBy(t => t.ScheduledAt).Select(t => t.ScheduledAt).FirstOrDefault(),
+                b.CorporateCustomer.NameEn, DivisionCode.HotelChauffeur, b.Transfers.OrderBy(t => t.ScheduledAt).Select(t => t.ScheduledAt).FirstOrDefault(),
                 b.Hotel.NameEn + " · " + b.Transfers.Count + " transfer(s)", b.Status,
                 b.Charges.Sum(c => c.Quantity * c.UnitPrice - c.DiscountAmount), b.ServiceTransactionId, b.IsDemoData))
             .ToPagedAsync(f, ct);
@@ -169,7 +169,7 @@ public sealed class HotelService(IApplicationDbContext db, IUnitOfWork uow, IDoc
             // throws before the booking or the scheduler is changed again.
             await scheduler.EnsureAvailableAsync(d.Id, v.Id, tr.ScheduledAt, tr.ScheduledAt + TransferWindow, type, tr.Id, t);
             b.AssignTransfer(tr, d, v);
-            await scheduler.ReserveAsync(DivisionCode.Hotel, type, tr.Id, b.BookingNumber, d.Id, v.Id,
+            await scheduler.ReserveAsync(DivisionCode.HotelChauffeur, type, tr.Id, b.BookingNumber, d.Id, v.Id,
                 tr.ScheduledAt, tr.ScheduledAt + TransferWindow, t);
             await db.SaveChangesAsync(t);
             // The true only fills the callback's result; callers receive a plain Task.
@@ -195,7 +195,7 @@ public sealed class HotelService(IApplicationDbContext db, IUnitOfWork uow, IDoc
         return BookingMappings.ToCompletion(b, tx);
     }
 
-    public async Task CancelAsync(int id, string reason, CancellationToken ct = default)
+    public async Task CancelAsync(int id, string? reason, CancellationToken ct = default)
     {
         var b = await Load(id, ct);
         // The domain cancel runs first, so a booking that may not be cancelled throws before any

@@ -28,5 +28,5 @@ public interface IHotelService
     /// Returns a CompletionResultDto, whereas CancelAsync returns nothing.
     /// </summary>
     Task<CompletionResultDto> CompleteAsync(int id, CancellationToken ct = default);
-    Task CancelAsync(int id, string reason, CancellationToken ct = default);
+    Task CancelAsync(int id, string? reason, CancellationToken ct = default);
 }

@@ -4,11 +4,6 @@
  */
 namespace SaudiOperationsCRM.Application.Features.Operations;
 
-/// <summary>
-/// Unified status history across all four service families, for the tracker page.
-/// </summary>
-public sealed record StatusHistoryDto(string Division, string FromStatus, string ToStatus, string Comment, string ChangedBy, DateTime ChangedAt);
-
 public interface IStatusHistoryQueries
 {
     Task<IReadOnlyList<StatusHistoryDto>> GetAsync(string sourceType, int sourceId, CancellationToken ct = default);

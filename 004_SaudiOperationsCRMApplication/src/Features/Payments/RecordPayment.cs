@@ -112,7 +112,7 @@ public sealed class RecordPaymentHandler(
         var entry = await ledger.PostAsync(customer.Id, Domain.Enums.LedgerEntryType.Payment, "Payment",
             payment.Id, payment.ReceiptNumber,
             $"Payment received ({cmd.Method}){(cmd.Reference is null ? "" : $" ref {cmd.Reference}")}",
-            debit: 0, credit: payment.Amount, entryDate: cmd.PaymentDate, ct: ct);
+            debit: 0, credit: payment.Amount, entryDate: cmd.PaymentDate, cancellationToken: ct);
 
         await db.SaveChangesAsync(ct);
 

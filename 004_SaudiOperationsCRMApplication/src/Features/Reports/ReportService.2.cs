@@ -71,7 +71,7 @@ public sealed partial class ReportService : IReportService
                 { "Chauffeur", x.BookingNumber, x.PickupAt, x.Customer, x.D, x.Status.ToString(), x.Net }));
         }
 
-        if (division is null || division == DivisionCode.TravelBooking)
+        if (division is null || division == DivisionCode.Travel)
         {
             // Travel bookings are dated by their earliest segment departure, and that value drives
             // both the filter and the shown service date.
@@ -112,7 +112,7 @@ public sealed partial class ReportService : IReportService
         {
             DivisionCode.AutoRental => "Auto Rental Report",
             DivisionCode.Chauffeur => "Chauffeur Report",
-            DivisionCode.TravelBooking => "Travel Booking Report",
+            DivisionCode.Travel => "Travel Booking Report",
             DivisionCode.HotelChauffeur => "Hotel Chauffeur Report",
             _ => "Booking Report (All Divisions)"
         };

@@ -21,15 +21,15 @@ public sealed partial class ReportService : IReportService
     public async Task<ReportTable> CreditUtilizationAsync(ReportRequest r, CancellationToken ct = default)
     {
         // Read once so the limit filter and the subtitle share one date.
-        var today = _clock.TodayInRiyadh;
+        var today = clock.TodayInRiyadh;
         // Overlapping limits resolve to the latest EffectiveFrom, and no limit gives 0; the
         // nullable cast turns an empty Sum into null, hence 0.
-        var rows = await _db.CorporateCustomers.AsNoTracking()
+        var rows = await db.CorporateCustomers.AsNoTracking()
             .Where(c => r.CustomerId == null || c.Id == r.CustomerId)
             .Select(c => new { c.NameEn, c.Status, c.OutstandingBalance,
                                Limit = c.CreditLimits.Where(l => l.EffectiveFrom <= today && (l.EffectiveTo == null || l.EffectiveTo >= today))
                                                      .OrderByDescending(l => l.EffectiveFrom).Select(l => l.Amount).FirstOrDefault(),
-                               Unbilled = _db.ServiceTransactions.Where(t => t.CorporateCustomerId == c.Id && (t.BillingStatus == BillingStatus.Pending || t.BillingStatus == BillingStatus.ReadyToBill))
+                               Unbilled = db.ServiceTransactions.Where(t => t.CorporateCustomerId == c.Id && (t.BillingStatus == BillingStatus.Pending || t.BillingStatus == BillingStatus.Locked))
                                                      .Sum(t => (decimal?)t.TotalAmount) ?? 0m })
             .ToListAsync(ct);
         // A zero limit reports 0% instead of dividing; e.g. outstanding 3000, unbilled 1500 and
@@ -40,6 +40,6 @@ public sealed partial class ReportService : IReportService
                 x.OutstandingBalance, x.Unbilled, x.OutstandingBalance + x.Unbilled,
                 x.Limit - x.OutstandingBalance - x.Unbilled,
                 x.Limit == 0 ? 0m : Math.Round((x.OutstandingBalance + x.Unbilled) / x.Limit * 100, 1) }).ToList(),
-            RightAlign: new[] { false, false, true, true, true, true, true, true });
+            NumericColumns: new[] { false, false, true, true, true, true, true, true });
     }
 }

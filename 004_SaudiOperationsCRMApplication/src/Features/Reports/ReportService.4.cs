@@ -5,7 +5,6 @@
  */
 using Microsoft.EntityFrameworkCore;
 using SaudiOperationsCRM.Application.Interfaces;
-using SaudiOperationsCRM.Domain.Entities.Masters;
 using SaudiOperationsCRM.Domain.Entities.Operations;
 using SaudiOperationsCRM.Domain.Entities.System;
 using SaudiOperationsCRM.Domain.Enums;

@@ -43,9 +43,9 @@ public sealed partial class ReportService : IReportService
     public async Task<ReportTable> OutstandingPaymentsAsync(ReportRequest r, CancellationToken ct = default)
     {
         // Today's date is read once, so every row measures overdue days from the same day.
-        var today = _clock.TodayInRiyadh;
+        var today = clock.TodayInRiyadh;
         // An invoice is listed only if it has a positive balance and one of these three statuses.
-        var invoices = _db.Invoices.AsNoTracking().Where(i => i.BalanceDue > 0
+        var invoices = db.Invoices.AsNoTracking().Where(i => i.BalanceDue > 0
             && (i.Status == InvoiceStatus.Issued || i.Status == InvoiceStatus.PartiallyPaid || i.Status == InvoiceStatus.Overdue));
         if (r.CustomerId is not null)
             invoices = invoices.Where(i => i.CorporateCustomerId == r.CustomerId);

@@ -3,29 +3,29 @@
  * with approved credit notes dated in the range, then deriving net and share and sorting.
  */
 using Microsoft.EntityFrameworkCore;
-using SaudiOperationsCRM.Application.Common.Exceptions;
-using SaudiOperationsCRM.Application.Features.AdjustmentNotes;
-using SaudiOperationsCRM.Application.Features.Invoices;
+using SaudiOperationsCRM.Application.Common;
+using SaudiOperationsCRM.Application.Features.Payments;
+using SaudiOperationsCRM.Application.Features.Billing;
 using SaudiOperationsCRM.Domain.Enums;
 
 namespace SaudiOperationsCRM.Application.Features.Reports;
 
-public sealed partial class ReportService(IAppDbContext db) : IReportService
+public sealed partial class ReportService : IReportService
 {
     // ── Customer Profitability (revenue proxy) ──
     public async Task<ReportTable> GetCustomerProfitabilityAsync(ReportRequest r, CancellationToken ct)
     {
         // Grouping by both id and name keeps two customers with the same name apart; Gross sums
-        // UnitPrice and Net sums TaxableAmount.
+        // GrossAmount and Net sums TaxableAmount.
         var revenue = await Tx(r)
             .GroupBy(t => new { t.CorporateCustomerId, t.CorporateCustomer.NameEn })
-            .Select(g => new { g.Key.CorporateCustomerId, g.Key.NameEn, Gross = g.Sum(t => t.UnitPrice), Discount = g.Sum(t => t.DiscountAmount), Net = g.Sum(t => t.TaxableAmount) })
+            .Select(g => new { g.Key.CorporateCustomerId, g.Key.NameEn, Gross = g.Sum(t => t.GrossAmount), Discount = g.Sum(t => t.DiscountAmount), Net = g.Sum(t => t.TaxableAmount) })
             .ToListAsync(ct);
 
         // Credits are keyed by customer id; a customer with credits but no Tx(r) rows never
         // appears, because rows are built only from revenue.
         var credits = await db.CreditNotes.AsNoTracking()
-            .Where(n => n.Status == CreditNoteStatus.Approved && n.NoteDate >= r.From && n.NoteDate <= r.To)
+            .Where(n => n.Status == NoteStatus.Issued && n.NoteDate >= r.From && n.NoteDate <= r.To)
             .GroupBy(n => n.CorporateCustomerId)
             .Select(g => new { g.Key, Amount = g.Sum(n => n.TaxableAmount) })
             .ToDictionaryAsync(x => x.Key, x => x.Amount, ct);
@@ -41,4 +41,7 @@ public sealed partial class ReportService(IAppDbContext db) : IReportService
         return new ReportTable("Customer Profitability (Revenue Contribution)", Range(r), ["Customer", "Gross", "Discounts", "Credit notes", "Net revenue", "Share %"], rows, [false, true, true, true, true, true],
             "Direct service costs (fuel, driver wages, airline net fares) are not captured, so this shows revenue contribution, not margin.");
     }
+
+    /// <summary>Share of a part in a total, in percent to one decimal; 0 when the total is 0.</summary>
+    private static decimal Pct(decimal part, decimal total) => total == 0 ? 0m : Math.Round(part / total * 100, 1);
 }

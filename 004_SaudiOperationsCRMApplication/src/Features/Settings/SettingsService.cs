@@ -8,6 +8,7 @@ using Microsoft.EntityFrameworkCore;
 using SaudiOperationsCRM.Application.Common;
 using SaudiOperationsCRM.Application.Interfaces;
 using SaudiOperationsCRM.Domain.Entities.System;
+using SaudiOperationsCRM.Domain.Enums;
 using SaudiOperationsCRM.Domain.Exceptions;
 using SaudiOperationsCRM.Domain.ValueObjects;
 
@@ -33,7 +34,7 @@ public sealed class SettingsService : ISettingsService
         new TaxRate(0, r.Category, r.Rate, null, null).Validate();
         // Only the Standard category may omit a reason code; a blank or whitespace code counts as
         // missing.
-        if (r.Category != TaxCategoryCode.Standard && string.IsNullOrWhiteSpace(r.ExemptionReasonCode))
+        if (r.Category != TaxCategoryCode.S && string.IsNullOrWhiteSpace(r.ExemptionReasonCode))
             throw new BusinessRuleException("Tax.ExemptionReason", "Zero-rated, exempt and out-of-scope categories require an exemption reason code.");
 
         // Codes must be unique across all categories, not just within one.

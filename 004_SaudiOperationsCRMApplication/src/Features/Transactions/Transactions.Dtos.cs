@@ -1,7 +1,7 @@
 using SaudiOperationsCRM.Application.Common;
 using SaudiOperationsCRM.Domain.Enums;
 
-namespace SaudiOperationsCRM.Application.Features.Transactions;
+namespace SaudiOperationsCRM.Application.Features.Operations;
 
 /// <param name="ServiceType">Filter to one service type by its code.</param>
 public sealed record TransactionFilter(

@@ -11,7 +11,7 @@ using SaudiOperationsCRM.Domain.Enums;
 
 namespace SaudiOperationsCRM.Application.Features.Travel;
 
-public sealed record PassengerRequest(string FullName, string PassportNumber, DateOnly? PassportExpiry,
+public sealed record PassengerRequest(string FullName, string? PassportNumber, DateOnly? PassportExpiry,
     string? Nationality, string? TicketNumber, string? Mobile);
 
 /// <summary>

@@ -23,9 +23,9 @@ public interface ITravelService
     /// Unlike hotel cancellation, this call takes a cancellation fee and returns a
     /// CompletionResultDto.
     /// </summary>
-    Task<CompletionResultDto> CancelAsync(int id, decimal cancellationFee, string reason, CancellationToken ct = default);
+    Task<CompletionResultDto?> CancelAsync(int id, decimal cancellationFee, string? reason, CancellationToken ct = default);
     /// <summary>
     /// A refund request carries an amount and a reference string.
     /// </summary>
-    Task RequestRefundAsync(int id, decimal amount, string reference, CancellationToken ct = default);
+    Task RequestRefundAsync(int id, decimal amount, string? reference, CancellationToken ct = default);
 }

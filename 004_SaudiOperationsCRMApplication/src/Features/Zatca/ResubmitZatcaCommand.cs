@@ -8,7 +8,7 @@ using SaudiOperationsCRM.Application.Behaviors;
 using SaudiOperationsCRM.Application.Common;
 using SaudiOperationsCRM.Application.Interfaces;
 using SaudiOperationsCRM.Application.Messaging;
-using SaudiOperationsCRM.Domain.Entities;
+using SaudiOperationsCRM.Domain.Entities.Billing;
 using SaudiOperationsCRM.Domain.Enums;
 
 namespace SaudiOperationsCRM.Application.Features.Zatca;

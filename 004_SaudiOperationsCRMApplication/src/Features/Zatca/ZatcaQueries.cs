@@ -69,7 +69,7 @@ public sealed class ZatcaQueries : IZatcaQueries
             Sum(ZatcaStatus.NotSubmitted),
             Sum(ZatcaStatus.SignedReady, ZatcaStatus.PendingRetry),
             Sum(ZatcaStatus.Submitted, ZatcaStatus.Cleared),
-            Sum(ZatcaStatus.Rejected, ZatcaStatus.Failed),
+            Sum(ZatcaStatus.Rejected),
             docs, logs, certs);
     }
 
