@@ -103,7 +103,7 @@ public sealed class PaymentQueries : IPaymentQueries
         DateOnly today = _clock.TodayInRiyadh;
         IQueryable<Invoice> open = _db.Invoices.AsNoTracking()
             .Where(i => i.BalanceDue > 0 && (i.Status == InvoiceStatus.Issued
-                                          || i.Status == InvoiceStatus.Issued
+                                          || i.Status == InvoiceStatus.Overdue
                                           || i.Status == InvoiceStatus.PartiallyPaid));
         if (customerId.HasValue) open = open.Where(i => i.CorporateCustomerId == customerId);
 
