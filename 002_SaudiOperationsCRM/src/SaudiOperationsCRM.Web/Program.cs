@@ -31,6 +31,8 @@ builder.Services.AddIdentity<ApplicationUser, ApplicationRole>(o =>
     .AddEntityFrameworkStores<ApplicationDbContext>()
     .AddDefaultTokenProviders()
     .AddClaimsPrincipalFactory<PermissionClaimsPrincipalFactory>();
+// Role, permission and deactivation changes reach signed-in users within the 5 minutes the Users screen states.
+builder.Services.Configure<SecurityStampValidatorOptions>(o => o.ValidationInterval = TimeSpan.FromMinutes(5));
 builder.Services.ConfigureApplicationCookie(o =>
 {
     o.LoginPath = "/Account/Login";
