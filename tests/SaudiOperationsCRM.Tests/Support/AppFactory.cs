@@ -23,6 +23,7 @@ public sealed partial class AppFactory : WebApplicationFactory<Program>
             ["Seed:DemoBookingsPerDivision"] = "12",
             ["Storage:RootPath"] = Path.Combine(Folder, "uploads"),
             ["Smtp:Host"] = "",
+            ["RateLimiting:LoginPermitLimit"] = "1000",   // the tests sign in far more often than 10 times a minute
         }));
     }
 
