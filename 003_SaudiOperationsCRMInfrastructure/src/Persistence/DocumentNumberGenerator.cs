@@ -1,10 +1,11 @@
 /*
  * Hands out document numbers from the DocumentSequences row of the document type and the current
  * Riyadh year, formatted by DocumentSequence.Next as {type}-{year}-{number:D6}, for example
- * INV-2026-000042. The row is created on first use. The counter is moved in the database itself,
+ * INV-2026-000042. The row is created on first use (by one caller when several start at once). The counter is moved in the database itself,
  * guarded by the number read, so the caller's pending changes are not saved with it and two
  * concurrent callers never get the same number.
  */
+using System.Data.Common;
 using Microsoft.EntityFrameworkCore;
 using SaudiOperationsCRM.Application.Interfaces;
 using SaudiOperationsCRM.Domain.Interfaces;
@@ -22,9 +23,17 @@ public sealed class DocumentNumberGenerator(ApplicationDbContext db, IClock cloc
             var sequence = await rows.AsNoTracking().FirstOrDefaultAsync(cancellationToken);
             if (sequence is null)
             {
-                await db.Database.ExecuteSqlAsync(
-                    $"INSERT INTO [DocumentSequences] ([DocumentType], [Year], [Prefix], [LastNumber], [ConcurrencyStamp]) VALUES ({documentType}, {year}, {documentType}, {0L}, {Guid.NewGuid()})",
-                    cancellationToken);
+                try
+                {
+                    await db.Database.ExecuteSqlAsync(
+                        $"INSERT INTO [DocumentSequences] ([DocumentType], [Year], [Prefix], [LastNumber], [ConcurrencyStamp]) VALUES ({documentType}, {year}, {documentType}, {0L}, {Guid.NewGuid()})",
+                        cancellationToken);
+                }
+                catch (DbException)
+                {
+                    // A concurrent first caller created the row: read it. Any other failure stands.
+                    if (!await rows.AnyAsync(cancellationToken)) throw;
+                }
                 continue;
             }
 
