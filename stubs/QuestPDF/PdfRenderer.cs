@@ -2,8 +2,9 @@
  * Stand-in for the QuestPDF layout library, written for this project: turns the described pages
  * into a PDF through PDFsharp. Content is cut into slices and poured onto as many pages as it needs
  * (repeating table headers), then every page gets its header, content, footer and foreground, with
- * the page number and page count known. All text is drawn in DejaVu Sans (Debian package
- * fonts-dejavu-core), whatever family is asked for; Arabic is drawn unshaped, left to right.
+ * the page number and page count known. All text is drawn in DejaVu Sans Condensed (Debian package
+ * fonts-dejavu-extra), whose widths are near Arial's, whatever family is asked for; Arabic is drawn
+ * unshaped, left to right.
  */
 using System.Buffers.Binary;
 using System.Globalization;
@@ -107,15 +108,15 @@ internal static class PdfRenderer
     }
 }
 
-/// <summary>Serves DejaVu Sans and DejaVu Sans Bold from /usr/share/fonts for every family asked for.</summary>
+/// <summary>Serves DejaVu Sans Condensed and its bold from /usr/share/fonts for every family asked for.</summary>
 internal sealed class DiskFontResolver : IFontResolver
 {
     public FontResolverInfo ResolveTypeface(string familyName, bool bold, bool italic) =>
-        new(bold ? "DejaVuSans-Bold" : "DejaVuSans");
+        new(bold ? "DejaVuSansCondensed-Bold" : "DejaVuSansCondensed");
 
     public byte[] GetFont(string faceName) =>
         File.ReadAllBytes(Directory.EnumerateFiles("/usr/share/fonts", faceName + ".ttf", SearchOption.AllDirectories).FirstOrDefault()
-            ?? throw new FileNotFoundException($"{faceName}.ttf is not under /usr/share/fonts: install the package fonts-dejavu-core."));
+            ?? throw new FileNotFoundException($"{faceName}.ttf is not under /usr/share/fonts: install the package fonts-dejavu-extra."));
 }
 
 /// <summary>
