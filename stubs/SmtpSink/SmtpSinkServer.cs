@@ -1,8 +1,9 @@
 /*
- * The listener behind SmtpSink: plain SMTP without TLS or AUTH, enough for System.Net.Mail.SmtpClient
- * (EHLO/HELO, MAIL FROM, RCPT TO, DATA, RSET, NOOP, QUIT). Clients are served concurrently; each
- * message is written, dot-unstuffed but otherwise verbatim, to one .eml file before DATA is answered,
- * so a sender that got 250 finds its file in the folder. Tests start it in-process with Start(0).
+ * Part of SmtpSink, the stand-in for an SMTP server written for this project: the listener. Plain
+ * SMTP without TLS or AUTH, enough for System.Net.Mail.SmtpClient (EHLO/HELO, MAIL FROM, RCPT TO,
+ * DATA, RSET, NOOP, QUIT). Clients are served concurrently; each message is written, dot-unstuffed
+ * but otherwise verbatim, to one .eml file before DATA is answered, so a sender that got 250 finds
+ * its file in the folder. Tests start it in-process with Start(0).
  */
 using System.Net;
 using System.Net.Sockets;

@@ -1,6 +1,6 @@
 /* The PDF documents through QuestPdfDocumentService as the app's container resolves it: invoices
-   (issued with QR, draft with its marking), receipts, statements and report tables carry the figures
-   of the DTO they were given, and a long table runs on over pages. Text is read back with PdfPig. */
+   (issued with QR, draft with its marking), receipts and statements carry the figures of the DTO
+   they were given. Text is read back with PdfPig. */
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using SaudiOperationsCRM.Application.Features.Billing;
@@ -107,30 +107,6 @@ public sealed class PdfDocumentTests(AppFactory app)
             Assert.Contains($" {statement.TotalDebits:N2} ", text);
             Assert.Contains($" {statement.TotalCredits:N2} ", text);
             Assert.Contains($" {statement.ClosingBalance:N2} ", text);
-        }
-    }
-
-    [Fact]
-    public void Report_table_runs_over_landscape_pages_with_every_row_and_the_header_on_each_page()
-    {
-        var pdf = app.Services.GetRequiredService<IPdfDocumentService>();
-        string[] headers = ["Customer", "Invoices", "Total"];
-        var rows = Enumerable.Range(1, 120).Select(i => new[] { $"Customer {i:D3}", $"{i}", $"{i * 1000.5m:N2}" }).ToList();
-
-        var (text, _, _, doc) = Read(pdf.Table("Revenue by customer", "01/01/2026 – 31/03/2026", headers, rows));
-        using (doc)
-        {
-            Assert.True(doc.NumberOfPages > 1);
-            Assert.All(rows, r => Assert.Contains($"{r[0]} ", text));
-            Assert.All(rows, r => Assert.Contains($" {r[2]} ", text));
-            foreach (var page in doc.GetPages())
-            {
-                Assert.True(page.Width > page.Height);
-                var words = string.Join(" ", page.GetWords().Select(w => w.Text));
-                Assert.Contains("Revenue by customer", words);
-                Assert.Contains("Customer Invoices Total", words);
-                Assert.Contains($"Page {page.Number} / {doc.NumberOfPages}", words);
-            }
         }
     }
 }

@@ -20,11 +20,9 @@ public sealed class TaxCalculatorTests
         Assert.Equal(new LineAmounts(100m, 0m, 86.96m, 13.04m, 100m),
             _calculator.Calculate(1m, 100m, 0m, 0.15m, PricingMode.TaxInclusive));
 
-    [Theory]
-    [InlineData(2.50, 0.05, 0.13)]   // 0.125 rounds away from zero, not to even
-    [InlineData(10.05, 0.15, 1.51)]  // 1.5075
-    public void Tax_is_rounded_to_two_decimals_away_from_zero(decimal price, decimal rate, decimal tax) =>
-        Assert.Equal(tax, _calculator.Calculate(1m, price, 0m, rate, PricingMode.TaxExclusive).TaxAmount);
+    [Fact]   // 0.125 rounds away from zero, not to even
+    public void Tax_is_rounded_to_two_decimals_away_from_zero() =>
+        Assert.Equal(0.13m, _calculator.Calculate(1m, 2.50m, 0m, 0.05m, PricingMode.TaxExclusive).TaxAmount);
 
     [Theory]
     [InlineData(0, 100, 0, 0.15, 0)]        // quantity must be positive

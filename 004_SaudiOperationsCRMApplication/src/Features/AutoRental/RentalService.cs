@@ -50,8 +50,6 @@ public sealed class RentalService : IRentalService
     {
         IQueryable<RentalBooking> q = _db.RentalBookings.AsNoTracking();
         if (f.CustomerId != null) q = q.Where(b => b.CorporateCustomerId == f.CustomerId);
-        // The status filter compares the enum's integer value, so callers pass numeric status
-        // codes.
         if (f.Status != null) q = q.Where(b => b.Status == f.Status);
         if (f.From is { } fromDate)
         {

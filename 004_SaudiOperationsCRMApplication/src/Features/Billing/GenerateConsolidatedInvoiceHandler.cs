@@ -76,8 +76,7 @@ public sealed class GenerateConsolidatedInvoiceHandler : ICommandHandler<Generat
             });
         await _db.SaveChangesAsync(ct);
 
-        // The detail is returned with an empty collection, no void record and billing data left
-        // out.
+        // The new draft's detail is returned with no payments and no QR code.
         return BillingMappings.ToDetail(invoice, company, [], null);
     }
 }
