@@ -2,8 +2,9 @@
  * Registers the Infrastructure part: the EF Core context (SQL Server, or SQLite when
  * Database:Provider is Sqlite) under its own type and IApplicationDbContext, the unit of work and
  * the database-backed services, the clock, the acting user, encryption, files, e-mail, Excel, the
- * ZATCA pipeline, user administration, the seeder and the options bound from the Seed, Smtp,
- * Zatca and Storage sections. GetConnectionString is shared with the design-time factory.
+ * ZATCA pipeline, user administration, the seeder, the daily overdue sweep and the options bound
+ * from the Seed, Smtp, Zatca and Storage sections. GetConnectionString is shared with the
+ * design-time factory.
  */
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -11,6 +12,7 @@ using Microsoft.Extensions.DependencyInjection;
 using SaudiOperationsCRM.Application.Interfaces;
 using SaudiOperationsCRM.Application.Services;
 using SaudiOperationsCRM.Domain.Interfaces;
+using SaudiOperationsCRM.Infrastructure.Hosting;
 using SaudiOperationsCRM.Infrastructure.Identity;
 using SaudiOperationsCRM.Infrastructure.Persistence;
 using SaudiOperationsCRM.Infrastructure.Persistence.Seed;
@@ -74,6 +76,7 @@ public static class DependencyInjection
 
         services.AddScoped<UserAdministrationService>();
         services.AddScoped<DatabaseSeeder>();
+        services.AddHostedService<OverdueInvoiceSweep>();
 
         services.Configure<SeedOptions>(configuration.GetSection("Seed"));
         services.Configure<SmtpOptions>(configuration.GetSection("Smtp"));

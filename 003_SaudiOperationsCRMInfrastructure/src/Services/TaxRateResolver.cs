@@ -1,13 +1,14 @@
 /*
  * Looks up VAT rates in the tax configurations: a given configuration, or else the default of the
- * business division; and the default standard rate in effect on a date. Each rate is checked by
- * TaxRate.Validate before it is returned.
+ * business division, refused when not in effect on the date; and the default standard rate in
+ * effect on a date. Each rate is checked by TaxRate.Validate before it is returned.
  */
 using Microsoft.EntityFrameworkCore;
 using SaudiOperationsCRM.Application.Common;
 using SaudiOperationsCRM.Application.Interfaces;
 using SaudiOperationsCRM.Domain.Entities.System;
 using SaudiOperationsCRM.Domain.Enums;
+using SaudiOperationsCRM.Domain.Exceptions;
 using SaudiOperationsCRM.Domain.ValueObjects;
 
 namespace SaudiOperationsCRM.Infrastructure.Services;
@@ -21,6 +22,8 @@ public sealed class TaxRateResolver(IApplicationDbContext db) : ITaxRateResolver
             .FirstAsync(cancellationToken);
         var configuration = await db.TaxConfigurations.AsNoTracking().FirstOrDefaultAsync(t => t.Id == id, cancellationToken)
             ?? throw new NotFoundException(nameof(TaxConfiguration), id);
+        if (configuration.EffectiveFrom > asOf || configuration.EffectiveTo < asOf)
+            throw new BusinessRuleException("Tax.NotInEffect", $"Tax configuration {configuration.Code} is not in effect on {asOf:yyyy-MM-dd}.");
         return configuration.ToTaxRate().Validate();
     }
 

@@ -1,9 +1,13 @@
 /* Consolidated invoicing through the Billing pages: preview and generate a draft (and the refusals
    of a second one), cancel a draft, the monthly run, and the submit → reject → approve → issue
-   workflow with its ZATCA document, the refused cancel of an issued invoice, notes and the PDF. */
+   workflow with its ZATCA document, the refused cancel of an issued invoice, notes (refused with a tax
+   configuration not yet in effect) and the PDF; the overdue sweep marks a past-due invoice. */
 using System.Net;
 using System.Text.RegularExpressions;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using SaudiOperationsCRM.Infrastructure.Hosting;
 using SaudiOperationsCRM.Domain.Enums;
 using SaudiOperationsCRM.Tests.Support;
 
@@ -79,6 +83,12 @@ public sealed class InvoiceTests(AppFactory app)
         Assert.Contains("Resubmission result: NotSubmitted.", await resubmit.Content.ReadAsStringAsync());
 
         Assert.Contains("issue a credit note instead", await admin.InvoiceActionAsync(id, "Cancel", new() { ["reason"] = "Too late" }));
+        var code = $"F{Guid.NewGuid():N}"[..10];
+        (await admin.PostFormAsync("/Settings", "/Settings/CreateTax", new() { ["Code"] = code, ["NameEn"] = "Next year", ["NameAr"] = "العام القادم",
+            ["Category"] = "S", ["Rate"] = "0.2", ["EffectiveFrom"] = $"{DateTime.Today.AddYears(1):yyyy-MM-dd}", ["IsDefault"] = "false" })).Dispose();
+        var future = await app.DbAsync(db => db.TaxConfigurations.Where(t => t.Code == code).Select(t => t.Id).SingleAsync());
+        Assert.Contains($"Tax configuration {code} is not in effect", await approver.InvoiceActionAsync(id, "CreditNote",
+            new() { ["reason"] = "Goodwill", ["description"] = "Discount", ["amount"] = "100", ["taxConfigurationId"] = $"{future}" }));
         var before = await app.DbAsync(db => db.Invoices.SingleAsync(i => i.Id == id));
         Assert.Contains("Credit note CRN-", await approver.InvoiceActionAsync(id, "CreditNote",
             new() { ["reason"] = "Goodwill", ["description"] = "Discount", ["amount"] = "100", ["taxConfigurationId"] = "" }));
@@ -89,5 +99,19 @@ public sealed class InvoiceTests(AppFactory app)
         Assert.Equal(before.BalanceDue - after.CreditedAmount + after.DebitedAmount, after.BalanceDue);
 
         Assert.Equal("%PDF"u8.ToArray(), (await admin.GetByteArrayAsync($"/Billing/Pdf/{id}"))[..4]);
+    }
+
+    [Fact]
+    public async Task Overdue_sweep_marks_an_issued_invoice_past_its_due_date_in_the_jobs_name()
+    {
+        // An issued invoice with a balance, its due date moved into the past.
+        var id = await app.DbAsync(db => db.Invoices.Where(i => i.Status == InvoiceStatus.Overdue && i.BalanceDue > 0).Select(i => i.Id).FirstAsync());
+        await app.DbAsync(db => db.Invoices.Where(i => i.Id == id).ExecuteUpdateAsync(s => s
+            .SetProperty(i => i.Status, InvoiceStatus.Issued).SetProperty(i => i.DueDate, DateOnly.FromDateTime(DateTime.Today).AddDays(-3))));
+
+        await app.Services.GetServices<IHostedService>().OfType<OverdueInvoiceSweep>().Single().SweepAsync(CancellationToken.None);
+        var invoice = await app.DbAsync(db => db.Invoices.SingleAsync(i => i.Id == id));
+        Assert.Equal(InvoiceStatus.Overdue, invoice.Status);
+        Assert.Equal(OverdueInvoiceSweep.JobName, invoice.UpdatedBy);
     }
 }

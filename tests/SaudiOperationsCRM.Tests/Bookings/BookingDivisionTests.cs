@@ -3,6 +3,7 @@
    on the Details page and the lists filtered by status and customer. */
 using System.Net.Http.Json;
 using System.Text.Json;
+using Microsoft.EntityFrameworkCore;
 using SaudiOperationsCRM.Tests.Support;
 using static SaudiOperationsCRM.Tests.Support.BookingPages;
 
@@ -135,6 +136,9 @@ public sealed class BookingDivisionTests(AppFactory app)
         Assert.Contains("the cancellation fee is billable", billed);
         Assert.Contains("Billable transaction created.", billed);
         Assert.Contains("→ <strong>Completed</strong>", billed);
+        Assert.Contains("Client cancelled", billed);
+        Assert.Equal(250m, await app.DbAsync(db => db.ServiceTransactions
+            .Where(t => t.BookingReference == Number(billed)).Select(t => t.GrossAmount).SingleAsync()));
 
         var (free, _) = await c.SendAsync("/Travel/Create", "/Travel/Create", Booking("TRV01C"));
         var (_, cancelled) = await c.SendAsync($"/Travel/Details/{free}", $"/Travel/Cancel/{free}", new() { ["cancellationFee"] = "0", ["reason"] = "" });
@@ -160,9 +164,9 @@ public sealed class BookingDivisionTests(AppFactory app)
         {
             ["HotelId"] = hotel, ["BillingCustomerId"] = "", ["CustomerReference"] = "", ["Notes"] = "", ["GuestName"] = "Hassan Al-Dosari",
             ["GuestMobile"] = "", ["RoomNumber"] = "1204", ["ReservationReference"] = "RES-9",
-            ["Transfers[0].TransferType"] = "Arrival", ["Transfers[0].PickupLocation"] = "King Khalid International Airport", ["Transfers[0].DropoffLocation"] = "Hotel",
+            ["Transfers[0].TransferType"] = "In", ["Transfers[0].PickupLocation"] = "King Khalid International Airport", ["Transfers[0].DropoffLocation"] = "Hotel",
             ["Transfers[0].ScheduledAt"] = Iso(DateTime.Today.AddDays(50).AddHours(4)), ["Transfers[0].FlightNumber"] = "SV123", ["Transfers[0].Price"] = "250",
-            ["Transfers[1].TransferType"] = "Departure", ["Transfers[1].PickupLocation"] = "Hotel", ["Transfers[1].DropoffLocation"] = "King Khalid International Airport",
+            ["Transfers[1].TransferType"] = "Out", ["Transfers[1].PickupLocation"] = "Hotel", ["Transfers[1].DropoffLocation"] = "King Khalid International Airport",
             ["Transfers[1].ScheduledAt"] = Iso(DateTime.Today.AddDays(53).AddHours(4)), ["Transfers[1].FlightNumber"] = "SV124", ["Transfers[1].Price"] = "250",
         };
         var (id, page) = await c.SendAsync("/HotelChauffeur/Create", "/HotelChauffeur/Create", Booking());

@@ -96,6 +96,7 @@ public sealed class AccountTests(AppFactory app)
         Assert.Contains("dir=\"rtl\"", page);
         Assert.Contains("تسجيل الخروج", page);
         Assert.Contains("bootstrap.rtl.min.css", page);
+        Assert.Contains("<ul class=\"navbar-nav me-auto flex-wrap\">", page);   // the menu wraps inside the bar, not past its edge
 
         // A date and an amount posted under ar-SA bind as the invariant values the form sends.
         var plate = "AR" + Random.Shared.Next(100000, 999999);

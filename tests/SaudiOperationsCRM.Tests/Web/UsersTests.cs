@@ -1,7 +1,9 @@
-/* Users & Permissions through the app: create a user, change the role, deactivate and activate, toggle
-   a cell of the permission matrix; a refused change comes back to the page, a fault reaches the error page. */
+/* Users & Permissions through the app: create a user, change the role, deactivate and activate it with
+   the row's own form, toggle a cell of the permission matrix; a refused change comes back to the page,
+   a fault reaches the error page. */
 using System.Net;
 using System.Net.Http.Json;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -44,11 +46,16 @@ public sealed class UsersTests(AppFactory app)
         Assert.Contains("Role updated.", await role.Content.ReadAsStringAsync());
         Assert.Equal(["Accountant"], await Query(async (_, users) => await users.GetRolesAsync((await users.FindByIdAsync(id))!)));
 
-        using var off = await admin.PostFormAsync("/Users", "/Users/SetActive", new() { ["id"] = id, ["active"] = "false" });
-        Assert.Contains("User deactivated.", await off.Content.ReadAsStringAsync());
+        // Posts the row's Deactivate / Activate form with the value the page renders.
+        async Task<string> Toggle()
+        {
+            var active = Regex.Match(await admin.GetStringAsync("/Users"), $"value=\"{id}\" /><input type=\"hidden\" name=\"active\" value=\"(\\w*)\"");
+            using var response = await admin.PostFormAsync("/Users", "/Users/SetActive", new() { ["id"] = id, ["active"] = active.Groups[1].Value });
+            return await response.Content.ReadAsStringAsync();
+        }
+        Assert.Contains("User deactivated.", await Toggle());
         Assert.False(await Query((db, _) => db.Users.Where(u => u.Id == id).Select(u => u.IsActive).SingleAsync()));
-        using var on = await admin.PostFormAsync("/Users", "/Users/SetActive", new() { ["id"] = id, ["active"] = "true" });
-        Assert.Contains("User activated.", await on.Content.ReadAsStringAsync());
+        Assert.Contains("User activated.", await Toggle());
         using var user = await app.SignInAsync(email);
         Assert.Contains("Test managed", await user.GetStringAsync("/"));
     }

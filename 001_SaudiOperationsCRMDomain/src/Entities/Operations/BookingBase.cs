@@ -52,13 +52,14 @@ public abstract class BookingBase : AuditableEntity
 
     public void Start() => MoveTo(BookingStatus.InProgress, null, BookingStatus.Confirmed);
 
-    /// <summary>Confirmed (hotel, ticketed travel) or InProgress (rental, chauffeur) bookings complete.</summary>
-    public void Complete(DateTime utcNow)
+    /// <summary>Confirmed (hotel, ticketed travel) or InProgress (rental, chauffeur) bookings complete;
+    /// the reason, if any, goes with the status change.</summary>
+    public void Complete(DateTime utcNow, string? reason = null)
     {
         EnsureStatus(BookingStatus.Completed, BookingStatus.Confirmed, BookingStatus.InProgress);
         EnsureCompletable();
         CompletedAt = utcNow;
-        SetStatus(BookingStatus.Completed, null);
+        SetStatus(BookingStatus.Completed, reason);
         Raise(new ServiceCompletedEvent(Division, SourceType, BookingNumber));
     }
 

@@ -2,7 +2,7 @@
  * Travel division: airlines and travel bookings (PNR files) with passengers, flight segments and
  * charges. A travel booking needs no separate confirmation: MarkTicketed confirms it and makes it
  * completable. CancelWithFee completes the booking with the fee added as a charge when a fee is
- * billable, otherwise cancels it; RequestRefund records a refund request.
+ * billable, and then bills that fee alone, otherwise cancels it; RequestRefund records a refund request.
  */
 using System.ComponentModel.DataAnnotations.Schema;
 using SaudiOperationsCRM.Domain.Common;
@@ -43,8 +43,10 @@ public class TravelBooking : BookingBase
     public override DateTime ServiceDate => Segments.Count > 0 ? Segments.Min(s => s.DepartureAt) : CreatedAt;
     public override string? ServiceDescription =>
         $"PNR {Pnr} · {string.Join(" / ", Segments.OrderBy(s => s.SequenceNumber).Select(s => $"{s.OriginAirport}-{s.DestinationAirport}"))} · {Passengers.Count} pax";
+    /// <summary>Every charge; only the cancellation fee once the booking was cancelled with a fee.</summary>
     [NotMapped]
-    public override IEnumerable<BookingChargeBase> BillableCharges => Charges;
+    public override IEnumerable<BookingChargeBase> BillableCharges =>
+        CancelledAt is null ? Charges : Charges.Where(c => c.ChargeType == CancellationFeeType);
 
     private TravelBooking() { }
 
@@ -109,7 +111,8 @@ public class TravelBooking : BookingBase
 
     /// <summary>
     /// A positive fee on a ticketed booking is billable: it is added as a charge and the booking
-    /// completes, so a service transaction bills it. Without a fee the booking is simply cancelled.
+    /// completes with the reason, so a service transaction bills the fee alone. Without a fee the
+    /// booking is simply cancelled.
     /// </summary>
     public void CancelWithFee(decimal fee, string? reason, DateTime utcNow)
     {
@@ -125,7 +128,7 @@ public class TravelBooking : BookingBase
         AddCharge(CancellationFeeType, "Cancellation fee", 1, fee);
         CancellationReason = reason;
         CancelledAt = utcNow;
-        Complete(utcNow);
+        Complete(utcNow, reason);
     }
 
     public void RequestRefund(decimal amount, string? reference)

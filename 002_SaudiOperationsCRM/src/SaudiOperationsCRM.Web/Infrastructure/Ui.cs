@@ -29,7 +29,7 @@ public static class Ui
         ["Cancel booking"] = "إلغاء الحجز", ["Cancel this booking?"] = "هل تريد إلغاء هذا الحجز؟",
         ["Category"] = "الفئة", ["Charges"] = "الرسوم", ["Chauffeur"] = "السائق الخاص",
         ["Chauffeur Services"] = "خدمات السائقين", ["Code"] = "الرمز", ["Complete"] = "إكمال",
-        ["completed"] = "مكتمل", ["Confirm"] = "تأكيد", ["Confirm now"] = "التأكيد الآن",
+        ["Confirm"] = "تأكيد", ["Confirm now"] = "التأكيد الآن", ["confirmed"] = "مؤكد",
         ["Contacts"] = "جهات الاتصال", ["Contracts"] = "العقود", ["Create"] = "إنشاء", ["Credit"] = "دائن",
         ["Credit note"] = "إشعار دائن", ["Customer"] = "العميل", ["Customer reference"] = "مرجع العميل",
         ["Customers"] = "العملاء", ["Daily"] = "يومي", ["Dashboard"] = "لوحة المعلومات", ["Date"] = "التاريخ",

@@ -81,15 +81,16 @@ public sealed class FleetService : IFleetService
     {
         await _vehicleValidator.ValidateOrThrowAsync(r, ct);
         // IgnoreQueryFilters makes rows hidden by global filters count as duplicates too. The
-        // plate is compared exactly as sent in the request.
-        if (await _db.Vehicles.IgnoreQueryFilters().AnyAsync(v => v.PlateNumber == r.PlateNumber, ct))
-            throw new BusinessRuleException("Vehicle.Duplicate", $"Plate {r.PlateNumber} already exists.");
+        // plate is compared in the form it is stored in.
+        var plate = r.PlateNumber.Trim().ToUpperInvariant();
+        if (await _db.Vehicles.IgnoreQueryFilters().AnyAsync(v => v.PlateNumber == plate, ct))
+            throw new BusinessRuleException("Vehicle.Duplicate", $"Plate {plate} already exists.");
 
         // The plate is stored trimmed and upper-cased. Status is not set here, so it keeps the
         // entity's default.
         var v = new Vehicle
         {
-            PlateNumber = r.PlateNumber.Trim().ToUpperInvariant(), PlateNumberAr = r.PlateNumberAr,
+            PlateNumber = plate, PlateNumberAr = r.PlateNumberAr,
             RegistrationNumber = r.RegistrationNumber, RegistrationExpiry = r.RegistrationExpiry,
             Make = r.Make, Model = r.Model, Year = r.Year, Color = r.Color, VehicleCategoryId = r.VehicleCategoryId,
             DailyRateOverride = r.DailyRateOverride, WeeklyRateOverride = r.WeeklyRateOverride, MonthlyRateOverride = r.MonthlyRateOverride,
@@ -116,12 +117,12 @@ public sealed class FleetService : IFleetService
     /// </summary>
     public async Task<IReadOnlyList<LookupDto>> AvailableVehiclesAsync(DateTime from, DateTime to, bool? chauffeurFleet, CancellationToken ct = default)
     {
-        // vehicles not already assigned in the period and not under maintenance/out of service
+        // vehicles not already assigned in the period and not under maintenance, out of service or sold
         var busy = _db.ServiceAssignments.Where(a => a.IsActive && a.VehicleId != null && a.StartAt < to && a.EndAt > from).Select(a => a.VehicleId!.Value);
         // A null chauffeurFleet returns both fleets. Results are ordered by category daily rate,
         // cheapest first.
         return await _db.Vehicles.AsNoTracking()
-            .Where(v => v.Status != VehicleStatus.Maintenance && v.Status != VehicleStatus.OutOfService
+            .Where(v => v.Status != VehicleStatus.Maintenance && v.Status != VehicleStatus.OutOfService && v.Status != VehicleStatus.Sold
                         && !busy.Contains(v.Id) && (chauffeurFleet == null || v.IsChauffeurFleet == chauffeurFleet))
             .OrderBy(v => v.VehicleCategory.DailyRate)
             .Select(v => new LookupDto(v.Id, $"{v.Make} {v.Model} ({v.PlateNumber})", v.PlateNumberAr, v.VehicleCategory.NameEn))

@@ -91,13 +91,12 @@ public sealed class AdjustmentNoteHandlers
         var rates = new List<TaxRate>();
         foreach (var l in lines)
         {
-            // A line with a TaxConfigurationId uses that configuration and throws
-            // NotFoundException if it is missing. A line without one gets the default standard
-            // rate for today's Riyadh date. There is one lookup per line, so three lines cost
-            // three lookups.
+            // A line with a TaxConfigurationId uses that configuration, which must exist and be in
+            // effect on today's Riyadh date (the division plays no part then). A line without one
+            // gets the default standard rate for that date. There is one lookup per line, so three
+            // lines cost three lookups.
             rates.Add(l.TaxConfigurationId is { } id
-                ? (await _db.TaxConfigurations.AsNoTracking().FirstOrDefaultAsync(t => t.Id == id, ct)
-                    ?? throw new NotFoundException(nameof(TaxConfiguration), id)).ToTaxRate()
+                ? await _taxes.ResolveAsync(id, businessDivisionId: 0, _clock.TodayInRiyadh, ct)
                 : await _taxes.DefaultStandardRateAsync(_clock.TodayInRiyadh, ct));
         }
         return (invoice, rates);
