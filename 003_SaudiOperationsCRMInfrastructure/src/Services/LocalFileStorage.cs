@@ -40,7 +40,8 @@ public sealed class LocalFileStorage(IOptions<StorageOptions> options) : IFileSt
 
     private string SafeDir(string folder)
     {
-        var root = Path.GetFullPath(options.Value.RootPath);
+        // The root ends with a separator, so a sibling such as uploads-old is not taken for it.
+        var root = Path.TrimEndingDirectorySeparator(Path.GetFullPath(options.Value.RootPath)) + Path.DirectorySeparatorChar;
         var dir = Path.GetFullPath(Path.Combine(root, folder));
         // A folder such as ../other resolves outside the root and throws.
         if (!dir.StartsWith(root, StringComparison.OrdinalIgnoreCase))

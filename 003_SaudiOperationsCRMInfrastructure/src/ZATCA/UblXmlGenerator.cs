@@ -142,7 +142,9 @@ public sealed class UblXmlGenerator : IZatcaXmlGenerator
             doc.Add(invoiceLine);
         }
 
-        return new XDocument(new XDeclaration("1.0", "UTF-8", null), doc).ToString(SaveOptions.DisableFormatting);
+        // XDocument.ToString leaves the declaration out, so it is written in front.
+        var document = new XDocument(new XDeclaration("1.0", "UTF-8", null), doc);
+        return document.Declaration + document.ToString(SaveOptions.DisableFormatting);
     }
 
     private static XElement Party(XName name, ZatcaParty p, bool isSeller)

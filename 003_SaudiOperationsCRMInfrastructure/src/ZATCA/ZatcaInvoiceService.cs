@@ -2,7 +2,7 @@
  * Decides whether a tax document may be issued. For a document, with its ZatcaInvoice row created
  * on first use, it turns the invoice, credit note or debit note data into a tax-authority model,
  * has it rendered to XML, validates and signs it, and then sends it for clearance or reporting
- * depending on the configured mode; with the integration disabled it stops after signing with the
+ * depending on the invoice type; with the integration disabled it stops after signing with the
  * status NotSubmitted. ProcessAsync drives this: it loads or adds the tracked row, fills it from
  * BuildModelAsync, and ends through Finish, whose single save persists the record changes, the
  * submission row and the audit entries queued by Log together. Documents are chained by an
@@ -119,9 +119,10 @@ public sealed class ZatcaInvoiceService : IZatcaInvoiceService
                 .Select(z => z.InvoiceHash).FirstOrDefaultAsync(cancellationToken)
                 ?? "NWZlY2ViNjZmZmM4NmYzOGQ5NTI3ODZjNmQ2OTZjNzljMmRiYzIzOWRkNGU5MWI0NjcyOWQ3M2EyN2ZiNTdlOQ==";
 
-        // Non-tax-invoice models are rebuilt so that validation, XML and signing use the previous
-        // hash just stored on the record; tax invoices keep the value from BuildModelAsync.
-        if (model.InvoiceType != ZatcaInvoiceType.Standard)
+        // Non-tax-invoice models, and tax invoices whose row held a blank hash, are rebuilt so that
+        // validation, XML and signing use the previous hash just stored on the record; other tax
+        // invoices keep the value from BuildModelAsync.
+        if (model.InvoiceType != ZatcaInvoiceType.Standard || string.IsNullOrWhiteSpace(model.PreviousInvoiceHash))
             model = model with { PreviousInvoiceHash = record.PreviousInvoiceHash };
         // The XML is generated first because validation checks it together with the model.
         var unsigned = _xmlGenerator.Generate(model);
@@ -156,8 +157,8 @@ public sealed class ZatcaInvoiceService : IZatcaInvoiceService
             return await Finish(record, cancellationToken);
         }
 
-        // Only Production clears; every other mode reports.
-        var kind = O.Mode == ZatcaIntegrationMode.Production ? ZatcaSubmissionKind.Clearance : ZatcaSubmissionKind.Reporting;
+        // Standard tax invoices and their notes are cleared; simplified ones are reported, as CanIssue says.
+        var kind = model.InvoiceType == ZatcaInvoiceType.Standard ? ZatcaSubmissionKind.Clearance : ZatcaSubmissionKind.Reporting;
         // Re-reads the row untracked, so the status tested is the one in the database rather than
         // the unsaved changes made above.
         var existing = await _db.ZatcaInvoices.AsNoTracking().Include(z => z.Submissions).FirstOrDefaultAsync(z => z.DocumentType == documentType && z.DocumentId == documentId, cancellationToken);

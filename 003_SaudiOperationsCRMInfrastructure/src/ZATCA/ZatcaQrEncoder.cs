@@ -20,8 +20,8 @@ public static class ZatcaQrEncoder
         Write(ms, 1, sellerName);
         Write(ms, 2, vatNumber);
         // The T and Z are written literally and the time is not converted, so the caller must
-        // already pass UTC.
-        Write(ms, 3, timestampUtc.ToString("yyyy-MM-ddTHH:mm:ssZ"));
+        // already pass UTC. Invariant culture keeps the Gregorian calendar whatever the server runs in.
+        Write(ms, 3, timestampUtc.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
         // Invariant culture keeps a dot as the decimal separator; 1150 is written as 1150.00.
         Write(ms, 4, total.ToString("0.00", CultureInfo.InvariantCulture));
         Write(ms, 5, vatTotal.ToString("0.00", CultureInfo.InvariantCulture));

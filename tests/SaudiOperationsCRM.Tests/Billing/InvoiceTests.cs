@@ -1,9 +1,11 @@
 /* Consolidated invoicing through the Billing pages: preview and generate a draft (and the refusals
    of a second one), cancel a draft, the monthly run, and the submit → reject → approve → issue
    workflow with its ZATCA document, the refused cancel of an issued invoice, notes (refused with a tax
-   configuration not yet in effect) and the PDF; the overdue sweep marks a past-due invoice. */
+   configuration not yet in effect) and the PDF; resubmission in an enabled ZATCA mode; the overdue sweep
+   marks a past-due invoice. */
 using System.Net;
 using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -99,6 +101,33 @@ public sealed class InvoiceTests(AppFactory app)
         Assert.Equal(before.BalanceDue - after.CreditedAmount + after.DebitedAmount, after.BalanceDue);
 
         Assert.Equal("%PDF"u8.ToArray(), (await admin.GetByteArrayAsync($"/Billing/Pdf/{id}"))[..4]);
+    }
+
+    [Fact]
+    public async Task Resubmission_in_an_enabled_mode_clears_a_standard_invoice_on_its_chain_hash_and_counts_it_as_cleared()
+    {
+        var row = await app.DbAsync(db => db.ZatcaInvoices.FirstAsync(z => z.DocumentType == ZatcaDocumentType.Invoice
+            && z.InvoiceType == ZatcaInvoiceType.Standard && z.Status == ZatcaStatus.NotSubmitted));
+        // A second host on the same database, with the integration on.
+        using var sandbox = app.WithWebHostBuilder(b => b.UseSetting("Zatca:Mode", "Sandbox"));
+        using var admin = sandbox.CreateClient();
+        (await admin.PostFormAsync("/Account/Login", "/Account/Login",
+            new() { ["Email"] = AppFactory.AdminEmail, ["Password"] = AppFactory.Password, ["RememberMe"] = "false" })).Dispose();
+        // A row without a previous hash takes the chain's one, and is signed with it.
+        await app.DbAsync(db => db.ZatcaInvoices.Where(z => z.Id == row.Id).ExecuteUpdateAsync(s => s.SetProperty(z => z.PreviousInvoiceHash, "")));
+        static int Count(string page, string label) =>
+            int.Parse(Regex.Match(page, $"<div class=\"label\">{label}</div><div class=\"value[^\"]*\">(\\d+)<").Groups[1].Value);
+        var before = await admin.GetStringAsync("/Zatca");
+
+        using var resubmit = await admin.PostFormAsync("/Zatca", "/Zatca/Resubmit", new() { ["documentType"] = "Invoice", ["documentId"] = $"{row.DocumentId}" });
+        var after = await resubmit.Content.ReadAsStringAsync();
+        Assert.Contains("Resubmission result: Cleared.", after);
+        Assert.Equal(Count(before, "Cleared") + 1, Count(after, "Cleared"));
+        Assert.Equal(Count(before, "Reported"), Count(after, "Reported"));
+        var done = await app.DbAsync(db => db.ZatcaInvoices.Include(z => z.Submissions).SingleAsync(z => z.Id == row.Id));
+        Assert.Equal(ZatcaSubmissionKind.Clearance, Assert.Single(done.Submissions).Kind);
+        Assert.NotEmpty(done.PreviousInvoiceHash);
+        Assert.Contains($">{done.PreviousInvoiceHash}</cbc:EmbeddedDocumentBinaryObject>", done.XmlContent);
     }
 
     [Fact]

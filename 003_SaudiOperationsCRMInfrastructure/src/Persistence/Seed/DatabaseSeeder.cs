@@ -693,9 +693,10 @@ public sealed class DatabaseSeeder
                         issued++;
                         // Month-end billing run: invoice dated a few days after the period closes.
                         var invoiceDate = end.AddDays(1 + id % 4);
+                        if (invoiceDate > today) invoiceDate = today;
                         // Back-dating runs after issue because issue stamps the current time. The
-                        // invoice date lands 1 to 4 days after the period end: position 5 gives
-                        // end plus 2 days.
+                        // invoice date lands 1 to 4 days after the period end, capped at today:
+                        // position 5 gives end plus 2 days.
                         await BackdateInvoiceAsync(draft.Summary.Id, invoiceDate, ct);
                         // The grand total returned by the issue command drives the paid amount.
                         // The month index and position together choose how much is collected.

@@ -3,6 +3,7 @@
  * charge.
  */
 using FluentValidation;
+using SaudiOperationsCRM.Domain.Common;
 
 namespace SaudiOperationsCRM.Application.Features.Operations;
 
@@ -14,10 +15,10 @@ public sealed class ChargeRequestValidator : AbstractValidator<ChargeRequest>
         RuleFor(x => x.Description).NotEmpty().MaximumLength(300);
         RuleFor(x => x.Quantity).GreaterThan(0);
         RuleFor(x => x.UnitPrice).GreaterThanOrEqualTo(0);
-        // The discount's upper bound is the unrounded Quantity * UnitPrice, while ToDto rounds
-        // that product before subtracting the discount.
+        // The discount's upper bound is Quantity * UnitPrice rounded as ToDto rounds it before
+        // subtracting the discount, so the net amount is never negative.
         RuleFor(x => x.DiscountAmount).GreaterThanOrEqualTo(0)
-            .LessThanOrEqualTo(x => x.Quantity * x.UnitPrice)
+            .LessThanOrEqualTo(x => FinancialRounding.Round(x.Quantity * x.UnitPrice))
             .WithMessage("Discount cannot exceed the charge amount.");
     }
 }

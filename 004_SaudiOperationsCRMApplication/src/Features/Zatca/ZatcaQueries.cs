@@ -60,15 +60,16 @@ public sealed class ZatcaQueries : IZatcaQueries
             .ToListAsync(ct);
 
         // Adds the counts of the given statuses. A status with no invoices has no group and adds
-        // zero. For example, 2 SignedReady and 1 PendingRetry give 3.
+        // zero. For example, 2 SignedReady and 1 PendingRetry give 3. Signed and retrying invoices
+        // are not submitted yet.
         int Sum(params ZatcaStatus[] s) => counts.Where(x => s.Contains(x.Key)).Sum(x => x.Count);
 
         return new ZatcaOverviewDto(
             _zatca.Mode,
             _zatca.IsEnabled,
-            Sum(ZatcaStatus.NotSubmitted),
-            Sum(ZatcaStatus.SignedReady, ZatcaStatus.PendingRetry),
-            Sum(ZatcaStatus.Submitted, ZatcaStatus.Cleared),
+            Sum(ZatcaStatus.NotSubmitted, ZatcaStatus.SignedReady, ZatcaStatus.PendingRetry),
+            Sum(ZatcaStatus.Cleared),
+            Sum(ZatcaStatus.Submitted),
             Sum(ZatcaStatus.Rejected),
             docs, logs, certs);
     }
