@@ -3,7 +3,7 @@
  */
 namespace SaudiOperationsCRM.Domain.ValueObjects;
 
-/// <summary>Computed line totals. Immutable the result of the tax engine.</summary>
+/// <summary>Computed line totals: the immutable result of the tax engine.</summary>
 public sealed record LineAmounts(
     decimal GrossAmount,
     decimal DiscountAmount,

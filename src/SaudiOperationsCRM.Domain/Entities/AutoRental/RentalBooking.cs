@@ -10,6 +10,7 @@ using SaudiOperationsCRM.Domain.Entities.Crm;
 using SaudiOperationsCRM.Domain.Entities.Operations;
 using SaudiOperationsCRM.Domain.Enums;
 using SaudiOperationsCRM.Domain.Exceptions;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace SaudiOperationsCRM.Domain.Entities.AutoRental;
 
@@ -46,7 +47,7 @@ public class RentalBooking : BookingBase
     /// Re-exposes Charges as the shared base charge type for billing code; not mapped, because
     /// Charges already holds the stored rows.
     /// </summary>
-    [global::System.ComponentModel.DataAnnotations.Schema.NotMapped]
+    [NotMapped]
     public override IEnumerable<BookingChargeBase> BillableCharges => Charges;
 
     private RentalBooking()
