@@ -72,7 +72,7 @@ public sealed class QuestPdfDocumentService : IPdfDocumentService
         // read throughout the layout.
         var s = d.Summary;
         // A tax invoice only once it carries an accountable serial; everything else is a
-        // clearly-marked draft/preview. (Defect 06.1)
+        // clearly-marked draft/preview.
         bool isTaxInvoice = s.InvoiceNumber is not null;
         return Document.Create(doc =>
         {
@@ -119,7 +119,7 @@ public sealed class QuestPdfDocumentService : IPdfDocumentService
                     // NotSubmitted; drafts never show it.
                     if (isTaxInvoice && s.ZatcaStatus == ZatcaStatus.NotSubmitted)
                     {
-                        // Clearly visible on the PDF (Defect 06.1) — a bilingual banner carrying
+                        // Clearly visible on the PDF — a bilingual banner carrying
                         // the exact legally-required wording.
                         col.Item().PaddingTop(4).Background(Colors.Orange.Lighten4).Padding(4)
                             .Text("NOT SUBMITTED TO ZATCA FOR CLEARANCE/REPORTING · لم يتم إرسالها إلى هيئة الزكاة والضريبة والجمارك")
@@ -458,7 +458,7 @@ public sealed class QuestPdfDocumentService : IPdfDocumentService
     }
 
     // Generate with a culture-stable map so "dd/MM/yyyy" (and any other locale-sensitive
-    // conversion) can never fall back to Umm al-Qura / Arabic-Indic digits. (Defect 06.2)
+    // conversion) can never fall back to Umm al-Qura / Arabic-Indic digits.
     private static byte[] Invariant(Func<byte[]> render)
     {
         // Both cultures are captured first so the finally block can restore them even when

@@ -18,9 +18,9 @@ public sealed class PermissionClaimsPrincipalFactory(
 		// The base claims (user id, name and role claims) come first, and the extra claims are
 		// appended to that same identity.
 		var identity = await base.GenerateClaimsAsync(user);
-		identity.AddClaim(new Claim("full_name", user.FullName));
+		identity.AddClaim(new Claim(CustomClaimTypes.FullName, user.FullName));
 		foreach (var p in await GetPermissionsAsync(db, UserManager, user))
-			identity.AddClaim(new Claim("permission", p));
+			identity.AddClaim(new Claim(CustomClaimTypes.Permission, p));
 		return identity;
 	}
 

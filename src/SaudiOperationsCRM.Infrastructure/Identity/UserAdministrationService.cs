@@ -92,14 +92,14 @@ public sealed class UserAdministrationService
 
         // Each grant is loaded as a role id plus the permission code reached through the
         // Permission navigation, so no role or permission entity is materialised here.
-        var roleNames = await _db.RolePermissions
+        var grants = await _db.RolePermissions
             .Select(rp => new { rp.RoleId, rp.Permission.Code })
             .ToListAsync(ct);
 
         var byId = roles.ToDictionary(r => r.Id, r => r.Name!);
         // Grants become (role name, code) value tuples in a hash set, so checking one cell of the
         // grid is a constant-time Contains on that pair.
-        var granted = roleNames.Select(g => (Role: byId[g.RoleId], g.Code)).ToHashSet();
+        var granted = grants.Select(g => (Role: byId[g.RoleId], g.Code)).ToHashSet();
 
         return new RoleMatrix(
             Roles: roles.Select(r => r.Name!).ToList(),
@@ -116,7 +116,7 @@ public sealed class UserAdministrationService
     {
         // This is an exact string comparison that runs before any lookup, so the Super Admin row
         // is refused even when the role and permission both exist.
-        if (roleName == "Super Admin")
+        if (roleName == Roles.SuperAdmin)
         {
             throw new BusinessRuleException("Role.SuperAdmin",
                 "Super Admin always has every permission.");
@@ -202,7 +202,7 @@ public sealed class UserAdministrationService
         // Only the acting user moving themselves out of Super Admin is blocked: a Super Admin
         // choosing any other role for their own id throws, while choosing Super Admin again or
         // editing another user passes. This check runs before the role name is validated.
-        if (user.Id == _currentUser.UserId && role != "Super Admin" && await _users.IsInRoleAsync(user, "Super Admin"))
+        if (user.Id == _currentUser.UserId && role != Roles.SuperAdmin && await _users.IsInRoleAsync(user, Roles.SuperAdmin))
             throw new BusinessRuleException("User.SelfDemotion", "You cannot remove your own Super Admin role.");
 
         if (await _roles.FindByNameAsync(role) is null)

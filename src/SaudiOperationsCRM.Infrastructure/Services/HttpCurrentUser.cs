@@ -5,6 +5,7 @@
  */
 using Microsoft.AspNetCore.Http;
 using SaudiOperationsCRM.Application.Interfaces;
+using SaudiOperationsCRM.Infrastructure.Identity;
 
 namespace SaudiOperationsCRM.Infrastructure.Services;
 
@@ -56,6 +57,6 @@ public sealed class HttpCurrentUser(IHttpContextAccessor accessor) : ICurrentUse
         if (accessor.HttpContext is null) return true;
         // With a request present, an unauthenticated principal gets no special treatment: it
         // passes only if it carries a claim of type permission with this value.
-        return Principal?.HasClaim("permission", permission) ?? false;
+        return Principal?.HasClaim(CustomClaimTypes.Permission, permission) ?? false;
     }
 }

@@ -88,7 +88,7 @@ public sealed class ZatcaInvoiceService : IZatcaInvoiceService
     {
         // Synchronous, untracked read. A missing row, a blank value or unparsable text yields
         // false; for example, " True " is trimmed, parses case-insensitively and yields true.
-        var raw = _db.ApplicationSettings.AsNoTracking().Where(s => s.Key == "AllowIssuanceWithoutClearance")
+        var raw = _db.ApplicationSettings.AsNoTracking().Where(s => s.Key == ZatcaSettings.AllowIssuanceWithoutClearanceKey)
             .Select(s => s.Value).FirstOrDefault();
         return bool.TryParse(raw?.Trim(), out var v) && v;
     }
@@ -117,7 +117,7 @@ public sealed class ZatcaInvoiceService : IZatcaInvoiceService
         if (string.IsNullOrWhiteSpace(record.PreviousInvoiceHash))
             record.PreviousInvoiceHash = await _db.ZatcaInvoices.OrderByDescending(z => z.InvoiceCounterValue)
                 .Select(z => z.InvoiceHash).FirstOrDefaultAsync(cancellationToken)
-                ?? "NWZlY2ViNjZmZmM4NmYzOGQ5NTI3ODZjNmQ2OTZjNzljMmRiYzIzOWRkNGU5MWI0NjcyOWQ3M2EyN2ZiNTdlOQ==";
+                ?? ZatcaOptions.InitialPreviousInvoiceHash;
 
         // Non-tax-invoice models, and tax invoices whose row held a blank hash, are rebuilt so that
         // validation, XML and signing use the previous hash just stored on the record; other tax
@@ -170,16 +170,14 @@ public sealed class ZatcaInvoiceService : IZatcaInvoiceService
                 ? await _clearance.ClearAsync(model, signed, cancellationToken)
                 : await _reporting.ReportAsync(model, signed, cancellationToken);
 
-            // The tracked record, possibly not saved yet, carries the signing results set above.
-            var stored = record;
             // A submission without errors, whether clearance or reporting, is recorded as Cleared;
             // on failure the raw response becomes the last error.
             var succeeded = submission.Errors.Count == 0;
-            stored.Status = succeeded ? ZatcaStatus.Cleared : ZatcaStatus.Rejected;
-            if (!succeeded) stored.LastError = submission.RawResponse;
+            record.Status = succeeded ? ZatcaStatus.Cleared : ZatcaStatus.Rejected;
+            if (!succeeded) record.LastError = submission.RawResponse;
             // The request column holds the unsigned XML, and errors and warnings are serialized to
             // JSON only when present, leaving null for empty arrays.
-            stored.Submissions.Add(new ZatcaSubmission
+            record.Submissions.Add(new ZatcaSubmission
             {
                 Kind = kind,
                 ResultStatus = submission.Status,
@@ -193,8 +191,8 @@ public sealed class ZatcaInvoiceService : IZatcaInvoiceService
             });
             // The audit message is the returned status on success, or the raw response flagged as
             // an error on failure.
-            Log(stored, kind.ToString(), succeeded ? submission.Status.ToString() : submission.RawResponse ?? string.Empty, !succeeded);
-            return await Finish(stored, cancellationToken);
+            Log(record, kind.ToString(), succeeded ? submission.Status.ToString() : submission.RawResponse ?? string.Empty, !succeeded);
+            return await Finish(record, cancellationToken);
         }
 
         // Already processed: returns the current status without calling Finish, so the field
@@ -233,7 +231,7 @@ public sealed class ZatcaInvoiceService : IZatcaInvoiceService
         var seller = new ZatcaParty(company.NameEn, company.NameAr, company.VatNumber, company.CrNumber,
             company.BuildingNumber, company.Street, company.District, company.City, company.PostalCode, company.CountryCode, company.AdditionalNumber);
         var counter = existing?.InvoiceCounterValue ?? ((await _db.ZatcaInvoices.MaxAsync(z => (long?)z.InvoiceCounterValue, ct)) ?? 0) + 1;
-        var previousHash = existing?.PreviousInvoiceHash ?? ((await _db.ZatcaInvoices.OrderByDescending(z => z.InvoiceCounterValue).Select(z => z.InvoiceHash).FirstOrDefaultAsync(ct)) ?? "NWZlY2ViNjZmZmM4NmYzOGQ5NTI3ODZjNmQ2OTZjNzljMmRiYzIzOWRkNGU5MWI0NjcyOWQ3M2EyN2ZiNTdlOQ==");
+        var previousHash = existing?.PreviousInvoiceHash ?? ((await _db.ZatcaInvoices.OrderByDescending(z => z.InvoiceCounterValue).Select(z => z.InvoiceHash).FirstOrDefaultAsync(ct)) ?? ZatcaOptions.InitialPreviousInvoiceHash);
 
         if (type == ZatcaDocumentType.Invoice)
         {
@@ -248,7 +246,7 @@ public sealed class ZatcaInvoiceService : IZatcaInvoiceService
 
         // Only the note matching the type is loaded; the debit! accesses below assume a debit note
         // was loaded whenever no credit note was.
-        var note = type == ZatcaDocumentType.CreditNote ? (AdjustmentNoteBase<CreditNoteLine>?)await _db.CreditNotes.AsNoTracking().Include(n => n.Lines).FirstAsync(n => n.Id == id, ct) : null;
+        var note = type == ZatcaDocumentType.CreditNote ? await _db.CreditNotes.AsNoTracking().Include(n => n.Lines).FirstAsync(n => n.Id == id, ct) : null;
         var debit = type == ZatcaDocumentType.DebitNote ? await _db.DebitNotes.AsNoTracking().Include(n => n.Lines).FirstAsync(n => n.Id == id, ct) : null;
         var invoiceId = note?.InvoiceId ?? debit!.InvoiceId;
         var source = await _db.Invoices.AsNoTracking().FirstAsync(i => i.Id == invoiceId, ct);

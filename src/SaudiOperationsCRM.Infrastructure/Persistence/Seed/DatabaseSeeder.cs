@@ -124,8 +124,8 @@ public sealed class DatabaseSeeder
         // empty, rows hidden by query filters included. Any database that already has a customer,
         // demo or real, is never given demo data, and a second start after a demo seed skips this
         // step.
-        var hasDemo = O.DemoData && !await _db.CorporateCustomers.IgnoreQueryFilters().AnyAsync(ct);
-        if (hasDemo)
+        var seedDemo = O.DemoData && !await _db.CorporateCustomers.IgnoreQueryFilters().AnyAsync(ct);
+        if (seedDemo)
         {
             await SeedDemoDataAsync(ct);
         }
@@ -432,7 +432,7 @@ public sealed class DatabaseSeeder
         // thisMonth is the first day of the current month and historyStart is the first day six
         // months earlier. If today falls in month 8, history runs from the start of month 2 to the
         // end of month 7.
-        var historyStart = thisMonth.AddMonths(-6);
+        var historyStart = thisMonth.AddMonths(-HistoryMonths);
 
         // ------------------------------------------------------------- customers
         var allCustomerIds = new List<int>();
@@ -460,7 +460,7 @@ public sealed class DatabaseSeeder
 
             // The main contact is passed true for both trailing flags. The extra desk contact
             // below uses false, true.
-            await _customers.AddContactAsync(id, new ContactRequest($"{customer.Contact}", customer.Title,
+            await _customers.AddContactAsync(id, new ContactRequest(customer.Contact, customer.Title,
                 $"contact@customer{i + 1}.demo.local", $"+9665000002{i:D2}", true, true), ct);
             // Customers 0, 3, 6, 9, 12 and 15 also get an accounts payable desk contact.
             if (i % 3 == 0)
@@ -641,7 +641,7 @@ public sealed class DatabaseSeeder
         var issued = 0;
         // One billing run per history month. Index 0 is historyStart's month and index 5 is the
         // month just before the current one.
-        for (var i = 0; i < 6; i++)
+        for (var i = 0; i < HistoryMonths; i++)
         {
             var start = historyStart.AddMonths(i);
             var end = start.AddMonths(1).AddDays(-1);
@@ -649,12 +649,12 @@ public sealed class DatabaseSeeder
             // workflow states.
             var latest = i == 5;
 
-            for (var id = 0; id < activeIds.Count; id++)
+            for (var position = 0; position < activeIds.Count; position++)
             {
-                var customerId = activeIds[id];
+                var customerId = activeIds[position];
                 // The latest month is left half-processed to showcase AR aging:
                 // some customers unbilled, some draft, submitted or approved, some issued.
-                var stage = latest ? id switch { <= 2 => 1, <= 4 => 2, <= 6 => 3, <= 8 => 4, _ => 0 } : 4;
+                var stage = latest ? position switch { <= 2 => 1, <= 4 => 2, <= 6 => 3, <= 8 => 4, _ => 0 } : 4;
                 // Stage is the number of workflow steps applied. In the latest month, positions 0
                 // to 2 stop at draft (1), 3 to 4 at submitted (2), 5 to 6 at approved (3), 7 to 8
                 // reach issued (4), and 9 or higher are not billed (0). Earlier months always
@@ -666,7 +666,7 @@ public sealed class DatabaseSeeder
                     InvoiceDetailDto draft;
                     // Drafting and submission alternate between two accountant logins by even and
                     // odd position, so invoices show different preparers.
-                    using (BackgroundUserContext.RunAs(As(id % 2 == 0 ? "accountant" : "dana.juhani")))
+                    using (BackgroundUserContext.RunAs(As(position % 2 == 0 ? "accountant" : "dana.juhani")))
                     {
                         draft = await _dispatcher.SendAsync(new GenerateConsolidatedInvoiceCommand(customerId, start, end,
                             null, null, "Fictional demonstration invoice."), ct);
@@ -680,7 +680,7 @@ public sealed class DatabaseSeeder
 
                     // Approval and issue run under a finance identity: positions 0, 3, 6, 9 and 12
                     // use the second finance login and the rest use finance.manager.
-                    using (BackgroundUserContext.RunAs(As(id % 3 == 0 ? "waleed.shamrani" : "finance.manager")))
+                    using (BackgroundUserContext.RunAs(As(position % 3 == 0 ? "waleed.shamrani" : "finance.manager")))
                     {
                         await _dispatcher.SendAsync(new ApproveInvoiceCommand(draft.Summary.Id), ct);
                         // Leaving the loop body here also disposes the RunAs scope, which restores
@@ -692,7 +692,7 @@ public sealed class DatabaseSeeder
                         var summary = await _dispatcher.SendAsync(new IssueInvoiceCommand(draft.Summary.Id), ct);
                         issued++;
                         // Month-end billing run: invoice dated a few days after the period closes.
-                        var invoiceDate = end.AddDays(1 + id % 4);
+                        var invoiceDate = end.AddDays(1 + position % 4);
                         if (invoiceDate > today) invoiceDate = today;
                         // Back-dating runs after issue because issue stamps the current time. The
                         // invoice date lands 1 to 4 days after the period end, capped at today:
@@ -700,7 +700,7 @@ public sealed class DatabaseSeeder
                         await BackdateInvoiceAsync(draft.Summary.Id, invoiceDate, ct);
                         // The grand total returned by the issue command drives the paid amount.
                         // The month index and position together choose how much is collected.
-                        await PayDemoInvoiceAsync(draft.Summary.Id, customerId, id, i, summary.GrandTotal, invoiceDate, today, ct);
+                        await PayDemoInvoiceAsync(draft.Summary.Id, customerId, position, i, summary.GrandTotal, invoiceDate, today, ct);
                     }
                 }
                 catch (BusinessRuleException ex)
@@ -779,40 +779,40 @@ public sealed class DatabaseSeeder
         _db.ChangeTracker.Clear();
     }
 
-    private async Task PayDemoInvoiceAsync(int invoiceId, int customerId, int ci, int monthIndex,
+    private async Task PayDemoInvoiceAsync(int invoiceId, int customerId, int position, int monthIndex,
         decimal total, DateOnly invoiceDate, DateOnly today, CancellationToken ct)
     {
         // Age counts months back from the latest: monthIndex 5 gives age 0 and monthIndex 0 gives
         // age 5.
         var age = 5 - monthIndex;
         // Arms are tested in order. Position 5 at age 3 pays 60%, so a total of 11500.00 gives
-        // 6900.00. At age 2, ci % 4 chooses full, half or nothing. At age 1, ci % 5 chooses full,
-        // 30% or nothing. At age 0 only position 7 pays 25%.
+        // 6900.00. At age 2, position % 4 chooses full, half or nothing. At age 1, position % 5
+        // chooses full, 30% or nothing. At age 0 only position 7 pays 25%.
         var part = age switch
         {
-            >= 3 when ci == 9 && age == 4 => (decimal?)null,                    // never collected
-            3 when ci == 5 => Math.Round(total * 0.6m, 2),                      // part-paid
-            3 when ci == 13 => (decimal?)null,
+            >= 3 when position == 9 && age == 4 => (decimal?)null,              // never collected
+            3 when position == 5 => Math.Round(total * 0.6m, 2),                // part-paid
+            3 when position == 13 => null,
             >= 3 => total,
-            2 => ci % 4 switch { 0 or 3 => total, 1 => Math.Round(total * 0.5m, 2), _ => (decimal?)null },
-            1 => ci % 5 switch { 0 => total, 2 => Math.Round(total * 0.3m, 2), _ => (decimal?)null },
-            _ when ci == 7 => Math.Round(total * 0.25m, 2),                     // current month, part received
+            2 => position % 4 switch { 0 or 3 => total, 1 => Math.Round(total * 0.5m, 2), _ => (decimal?)null },
+            1 => position % 5 switch { 0 => total, 2 => Math.Round(total * 0.3m, 2), _ => (decimal?)null },
+            _ when position == 7 => Math.Round(total * 0.25m, 2),               // current month, part received
             _ => null,
         };
         // One customer's recent invoices stay unpaid.
-        if (ci is 13 && age <= 3) part = null;
+        if (position is 13 && age <= 3) part = null;
         // Unpaid cases and zero totals return without recording anything.
         if (part is null or <= 0) return;
 
-        // The payment is dated 8 to 37 days after the invoice, offset by (ci × 7) % 30; position 5
-        // gives 8 + 5 = 13 days. Dates that would fall after today are capped at today.
-        var payDate = invoiceDate.AddDays(8 + ci * 7 % 30);
+        // The payment is dated 8 to 37 days after the invoice, offset by (position × 7) % 30;
+        // position 5 gives 8 + 5 = 13 days. Dates that would fall after today are capped at today.
+        var payDate = invoiceDate.AddDays(8 + position * 7 % 30);
         if (payDate > today) payDate = today;
         // Rotates through enum values 1 to 4 by position plus month. A bank name is passed only
         // for the two transfer-style methods.
-        var method = (PaymentMethod)(1 + (ci + monthIndex) % 4);
+        var method = (PaymentMethod)(1 + (position + monthIndex) % 4);
 
-        using var _ = BackgroundUserContext.RunAs(As(ci % 2 == 0 ? "accountant" : "ruba.rashidi"));
+        using var _ = BackgroundUserContext.RunAs(As(position % 2 == 0 ? "accountant" : "ruba.rashidi"));
         // The payment carries one allocation for its full amount against this invoice. The
         // reference is built from the zero-padded invoice id.
         await _dispatcher.SendAsync(new RecordPaymentCommand(customerId, payDate, method, part.Value,

@@ -7,6 +7,7 @@
  */
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Options;
+using SaudiOperationsCRM.Infrastructure.Identity;
 
 namespace SaudiOperationsCRM.Infrastructure.Hosting;
 
@@ -39,7 +40,7 @@ public sealed class PermissionHandler : AuthorizationHandler<PermissionRequireme
     protected override Task HandleRequirementAsync(AuthorizationHandlerContext context, PermissionRequirement requirement)
     {
         // Exact-match on the `permission` claim; the role tables are not consulted here.
-        if (context.User.HasClaim("permission", requirement.Permission))
+        if (context.User.HasClaim(CustomClaimTypes.Permission, requirement.Permission))
             context.Succeed(requirement);
 
         // Without the claim the handler neither succeeds nor fails, which leaves the requirement
