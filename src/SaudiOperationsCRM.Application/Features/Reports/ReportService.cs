@@ -31,11 +31,11 @@ public sealed partial class ReportService(IApplicationDbContext db, IPaymentQuer
         ReportType.ConsolidatedInvoices => Invoices(r, ct),
         ReportType.OutstandingPayments => OutstandingPaymentsAsync(r, ct),
         ReportType.Vat => Vat(r, ct),
-        ReportType.Bookings => GetReportAsync(r, null, ct),
-        ReportType.AutoRentalBookings => GetReportAsync(r, Domain.Enums.DivisionCode.AutoRental, ct),
-        ReportType.ChauffeurBookings => GetReportAsync(r, Domain.Enums.DivisionCode.Chauffeur, ct),
-        ReportType.TravelBookings => GetReportAsync(r, Domain.Enums.DivisionCode.Travel, ct),
-        ReportType.HotelChauffeurBookings => GetReportAsync(r, Domain.Enums.DivisionCode.HotelChauffeur, ct),
+        ReportType.Bookings => BookingsAsync(r, null, ct),
+        ReportType.AutoRentalBookings => BookingsAsync(r, DivisionCode.AutoRental, ct),
+        ReportType.ChauffeurBookings => BookingsAsync(r, DivisionCode.Chauffeur, ct),
+        ReportType.TravelBookings => BookingsAsync(r, DivisionCode.Travel, ct),
+        ReportType.HotelChauffeurBookings => BookingsAsync(r, DivisionCode.HotelChauffeur, ct),
         ReportType.CustomerProfitability => GetCustomerProfitabilityAsync(r, ct),
         ReportType.PaymentAging => Aging(r, ct),
         ReportType.CreditUtilization => CreditUtilizationAsync(r, ct),
@@ -49,16 +49,16 @@ public sealed partial class ReportService(IApplicationDbContext db, IPaymentQuer
     /// <summary>
     /// Start bound is midnight at the beginning of From.
     /// </summary>
-    private static DateTime S(ReportRequest r) => r.From.ToDateTime(TimeOnly.MinValue);
+    private static DateTime RangeStart(ReportRequest r) => r.From.ToDateTime(TimeOnly.MinValue);
     /// <summary>
-    /// End bound is midnight of the day after To, so the half-open range [S, E) covers all of the
-    /// To day; a service at 23:59 on the To date is included.
+    /// End bound is midnight of the day after To, so the half-open range [RangeStart, RangeEnd)
+    /// covers all of the To day; a service at 23:59 on the To date is included.
     /// </summary>
-    private static DateTime E(ReportRequest r) => r.To.AddDays(1).ToDateTime(TimeOnly.MinValue);
+    private static DateTime RangeEnd(ReportRequest r) => r.To.AddDays(1).ToDateTime(TimeOnly.MinValue);
 
-    private IQueryable<Domain.Entities.Operations.ServiceTransaction> Tx(ReportRequest r)
+    private IQueryable<Domain.Entities.Operations.ServiceTransaction> TransactionsIn(ReportRequest r)
     {
-        var s = S(r); var e = E(r);
+        var s = RangeStart(r); var e = RangeEnd(r);
         // Only Active transactions within the half-open date range count toward revenue.
         var q = db.ServiceTransactions.AsNoTracking().Where(t => t.Status == TransactionStatus.Active && t.ServiceDate >= s && t.ServiceDate < e);
         return r.CustomerId is null ? q : q.Where(t => t.CorporateCustomerId == r.CustomerId);
@@ -76,7 +76,7 @@ public sealed partial class ReportService(IApplicationDbContext db, IPaymentQuer
     {
         // Invoices that have no number yet show their draft reference. Status and ZATCA state are
         // rendered as enum names.
-        var d = await InvoicesIn(r).OrderBy(i => i.InvoiceDate).Select(i => new object[] { i.InvoiceNumber ?? i.DraftReference!, i.InvoiceDate, i.CustomerNameEn, i.PeriodStart!, i.PeriodEnd!, i.Status.ToString(), i.TaxableAmount, i.VatAmount, i.GrandTotal, i.AmountPaid, i.BalanceDue, i.ZatcaStatus.ToString() }).ToListAsync(ct);
+        var d = await InvoicesIn(r).OrderBy(i => i.InvoiceDate).Select(i => new object[] { i.InvoiceNumber ?? i.DraftReference, i.InvoiceDate, i.CustomerNameEn, i.PeriodStart, i.PeriodEnd, i.Status.ToString(), i.TaxableAmount, i.VatAmount, i.GrandTotal, i.AmountPaid, i.BalanceDue, i.ZatcaStatus.ToString() }).ToListAsync(ct);
         return new("Consolidated Invoices", Range(r), ["Invoice", "Date", "Customer", "Period from", "Period to", "Status", "Taxable", "VAT", "Total", "Paid", "Balance", "ZATCA"], d, [false, false, false, false, false, false, true, true, true, true, true, false]);
     }
 

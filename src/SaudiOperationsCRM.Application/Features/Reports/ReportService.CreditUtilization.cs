@@ -36,7 +36,7 @@ public sealed partial class ReportService : IReportService
         // limit 10000 give 45.0% and 5500 available.
         return new ReportTable("Credit Utilization", $"As of {today:dd/MM/yyyy} · Amounts in SAR",
             new[] { "Customer","Status","Credit limit","Outstanding","Unbilled","Used","Available","Utilization %" },
-            rows.Select(x => (object[])new object[] { x.NameEn, x.Status.ToString(), x.Limit,
+            rows.Select(x => new object[] { x.NameEn, x.Status.ToString(), x.Limit,
                 x.OutstandingBalance, x.Unbilled, x.OutstandingBalance + x.Unbilled,
                 x.Limit - x.OutstandingBalance - x.Unbilled,
                 x.Limit == 0 ? 0m : Math.Round((x.OutstandingBalance + x.Unbilled) / x.Limit * 100, 1) }).ToList(),

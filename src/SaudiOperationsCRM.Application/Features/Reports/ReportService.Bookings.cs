@@ -25,11 +25,11 @@ public sealed partial class ReportService : IReportService
     /// Row cells are positional, and the cell at index 2 must stay a DateTime because the final
     /// sort casts it.
     /// </summary>
-    public async Task<ReportTable> GetReportAsync(ReportRequest r, DivisionCode? division, CancellationToken ct)
+    public async Task<ReportTable> BookingsAsync(ReportRequest r, DivisionCode? division, CancellationToken ct)
     {
         // s is used as an inclusive lower bound and e as an exclusive upper one, so a booking
         // dated exactly at e is left out.
-        DateTime s = S(r), e = E(r);
+        DateTime s = RangeStart(r), e = RangeEnd(r);
         // When CustomerId is null, the cid == null branch in each query turns off the customer
         // filter.
         int? cid = r.CustomerId;
@@ -45,14 +45,14 @@ public sealed partial class ReportService : IReportService
                 .Select(b => new
                 {
                     b.BookingNumber, b.StartAt, Customer = b.CorporateCustomer.NameEn,
-                    D = b.Vehicle.Make + " " + b.Vehicle.Model + " " + b.PickupLocation, b.Status,
+                    Details = b.Vehicle.Make + " " + b.Vehicle.Model + " " + b.PickupLocation, b.Status,
                     Net = b.Charges.Sum(c => c.Quantity * c.UnitPrice - c.DiscountAmount)
                 })
                 .ToListAsync(ct);
             // Status becomes text only after the rows are loaded, which gives the enum member
             // name.
             rows.AddRange(items.Select(x => new object[]
-                { "Auto Rental", x.BookingNumber, x.StartAt, x.Customer, x.D, x.Status.ToString(), x.Net }));
+                { "Auto Rental", x.BookingNumber, x.StartAt, x.Customer, x.Details, x.Status.ToString(), x.Net }));
         }
 
         if (division is null || division == DivisionCode.Chauffeur)
@@ -63,12 +63,12 @@ public sealed partial class ReportService : IReportService
                 .Select(b => new
                 {
                     b.BookingNumber, b.PickupAt, Customer = b.CorporateCustomer.NameEn,
-                    D = b.PassengerName + " · " + b.PickupLocation, b.Status,
+                    Details = b.PassengerName + " · " + b.PickupLocation, b.Status,
                     Net = b.Charges.Sum(c => c.Quantity * c.UnitPrice - c.DiscountAmount)
                 })
                 .ToListAsync(ct);
             rows.AddRange(items.Select(x => new object[]
-                { "Chauffeur", x.BookingNumber, x.PickupAt, x.Customer, x.D, x.Status.ToString(), x.Net }));
+                { "Chauffeur", x.BookingNumber, x.PickupAt, x.Customer, x.Details, x.Status.ToString(), x.Net }));
         }
 
         if (division is null || division == DivisionCode.Travel)
@@ -81,12 +81,12 @@ public sealed partial class ReportService : IReportService
                 .Select(b => new
                 {
                     b.BookingNumber, Dep = b.Segments.Min(x => x.DepartureAt), Customer = b.CorporateCustomer.NameEn,
-                    D = "PNR " + b.Pnr, b.Status,
+                    Details = "PNR " + b.Pnr, b.Status,
                     Net = b.Charges.Sum(c => c.Quantity * c.UnitPrice - c.DiscountAmount)
                 })
                 .ToListAsync(ct);
             rows.AddRange(items.Select(x => new object[]
-                { "Travel Agency", x.BookingNumber, x.Dep, x.Customer, x.D, x.Status.ToString(), x.Net }));
+                { "Travel Agency", x.BookingNumber, x.Dep, x.Customer, x.Details, x.Status.ToString(), x.Net }));
         }
 
         if (division is null || division == DivisionCode.HotelChauffeur)
@@ -99,12 +99,12 @@ public sealed partial class ReportService : IReportService
                 .Select(b => new
                 {
                     b.BookingNumber, At = b.Transfers.Min(x => x.ScheduledAt), Customer = b.CorporateCustomer.NameEn,
-                    D = b.Hotel.NameEn, b.Status,
+                    Details = b.Hotel.NameEn, b.Status,
                     Net = b.Charges.Sum(c => c.Quantity * c.UnitPrice - c.DiscountAmount)
                 })
                 .ToListAsync(ct);
             rows.AddRange(items.Select(x => new object[]
-                { "Hotel Chauffeur", x.BookingNumber, x.At, x.Customer, x.D, x.Status.ToString(), x.Net }));
+                { "Hotel Chauffeur", x.BookingNumber, x.At, x.Customer, x.Details, x.Status.ToString(), x.Net }));
         }
 
         // A null division, or any value not listed here, gets the all-divisions title.

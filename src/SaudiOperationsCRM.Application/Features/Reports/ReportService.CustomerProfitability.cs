@@ -1,6 +1,6 @@
 /*
- * Builds the customer revenue-contribution table by joining per-customer sums from Tx(r) in memory
- * with approved credit notes dated in the range, then deriving net and share and sorting.
+ * Builds the customer revenue-contribution table by joining per-customer sums from TransactionsIn(r)
+ * in memory with issued credit notes dated in the range, then deriving net and share and sorting.
  */
 using Microsoft.EntityFrameworkCore;
 using SaudiOperationsCRM.Application.Common;
@@ -17,13 +17,13 @@ public sealed partial class ReportService : IReportService
     {
         // Grouping by both id and name keeps two customers with the same name apart; Gross sums
         // GrossAmount and Net sums TaxableAmount.
-        var revenue = await Tx(r)
+        var revenue = await TransactionsIn(r)
             .GroupBy(t => new { t.CorporateCustomerId, t.CorporateCustomer.NameEn })
             .Select(g => new { g.Key.CorporateCustomerId, g.Key.NameEn, Gross = g.Sum(t => t.GrossAmount), Discount = g.Sum(t => t.DiscountAmount), Net = g.Sum(t => t.TaxableAmount) })
             .ToListAsync(ct);
 
-        // Credits are keyed by customer id; a customer with credits but no Tx(r) rows never
-        // appears, because rows are built only from revenue.
+        // Credits are keyed by customer id; a customer with credits but no TransactionsIn(r) rows
+        // never appears, because rows are built only from revenue.
         var credits = await db.CreditNotes.AsNoTracking()
             .Where(n => n.Status == NoteStatus.Issued && n.NoteDate >= r.From && n.NoteDate <= r.To)
             .GroupBy(n => n.CorporateCustomerId)

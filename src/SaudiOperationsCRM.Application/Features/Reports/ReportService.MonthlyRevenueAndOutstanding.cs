@@ -16,7 +16,7 @@ public sealed partial class ReportService : IReportService
     {
         // Grouping and summing happen in the query, so only one row per year and month comes back,
         // sorted by year and then month.
-        var groups = await Tx(r)
+        var groups = await TransactionsIn(r)
             .GroupBy(t => new { t.ServiceDate.Year, t.ServiceDate.Month })
             .Select(g => new
             {
@@ -71,7 +71,7 @@ public sealed partial class ReportService : IReportService
                 // Example: a due date 10 days before today gives 10, and a future due date gives a
                 // negative number. A missing due date gives 0.
                 var overdue = x.DueDate is { } due
-                    ? today.DayNumber - new DateOnly(due.Year, due.Month, due.Day).DayNumber
+                    ? today.DayNumber - due.DayNumber
                     : 0;
                 // The cast gives the collection expression an object array type.
                 return (object[])
