@@ -85,7 +85,7 @@ public interface IApplicationDbContext
     DbSet<TaxCalculationAudit> TaxCalculationAudits { get; }
 
     /// <summary>
-    /// Submissions and responses live in their own sets. ZatcaInvoiceSummaryDto's SubmissionCount
+    /// Submissions and responses live in their own sets. ZatcaDocumentDto's Submissions count
     /// shows that one invoice can have several submissions.
     /// </summary>
     DbSet<ZatcaInvoice> ZatcaInvoices { get; }

@@ -4,7 +4,7 @@
 namespace SaudiOperationsCRM.Application.Interfaces;
 
 /// <summary>
-/// Generates sequential, concurrency-safe document numbers (INV, CR, DB, RCPT...) per fiscal year.
+/// Generates sequential, concurrency-safe document numbers (INV, CRN, DBN, RCT...) per fiscal year.
 /// </summary>
 public interface IDocumentNumberGenerator
 {

@@ -6,7 +6,7 @@ namespace SaudiOperationsCRM.Application.Messaging;
 
 /// <summary>
 /// Resolves and executes the handler for a command, wrapped by every registered
-/// <see cref="IPipelineBehavior{TCommand,TResult}"/> (validation, then exception handling).
+/// <see cref="IPipelineBehavior{TCommand,TResult}"/> (logging, authorization, validation, then the transaction).
 /// </summary>
 public interface IDispatcher
 {

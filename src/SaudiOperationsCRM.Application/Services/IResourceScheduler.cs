@@ -10,8 +10,8 @@ namespace SaudiOperationsCRM.Application.Services;
 /// <summary>
 /// Central fleet/driver booking guard. Every chauffeur and hotel-transfer assignment,
 /// plus any booking that changes a duration, runs through here so no vehicle or driver
-/// is ever double-booked. Overlap is a closed-interval check ("ends at = 10:00" vs
-/// "starts at = 10:00" counts as overlapping) — a deliberate safety margin.
+/// is ever double-booked. Overlap is a half-open interval check ("ends at = 10:00" vs
+/// "starts at = 10:00" does not overlap), so back-to-back bookings are allowed.
 /// </summary>
 public interface IResourceScheduler
 {

@@ -112,7 +112,7 @@ public sealed class RentalService : IRentalService
                 // Vehicle availability for the requested window is checked before a booking number
                 // is drawn or anything is added.
                 await _scheduler.EnsureAvailableAsync(null, vehicle.Id, r.StartAt, r.EndAt, null, null, t);
-                var booking = RentalBooking.Create(await _numbers.NextAsync("RNT", t), customer, vehicle, r.PickupLocation,
+                var booking = RentalBooking.Create(await _numbers.NextAsync(DocumentTypes.RentalBooking, t), customer, vehicle, r.PickupLocation,
                     r.DropoffLocation, r.StartAt, r.EndAt, r.RateType, r.NegotiatedRate, r.DiscountAmount);
                 booking.CustomerReference = r.CustomerReference; booking.Notes = r.Notes;
                 // The optional confirmation is applied before the first save, so the booking is
@@ -150,7 +150,7 @@ public sealed class RentalService : IRentalService
     public async Task IssueAgreementAsync(int id, int odometerOut, int fuelOutPercent, CancellationToken ct = default)
     {
         var b = await Load(id, ct);
-        var number = await _numbers.NextAsync("RAG", ct);
+        var number = await _numbers.NextAsync(DocumentTypes.RentalAgreement, ct);
         // The signing time comes from the injected clock, and the pickup readings go into the new
         // agreement.
         b.IssueAgreement(number, odometerOut, fuelOutPercent, AgreementTerms, _clock.UtcNow);

@@ -69,7 +69,7 @@ public sealed class GenerateMonthlyInvoicesHandler
         var to = period.End.AddDays(1).ToDateTime(TimeOnly.MinValue);
 
         // Group pending, active transactions by corporate customer.
-        var customerIds = await _db.ServiceTransactions
+        var customers = await _db.ServiceTransactions
             .Where(t => t.BillingStatus == BillingStatus.Pending
                      && t.Status == TransactionStatus.Active
                      && t.ServiceDate >= from && t.ServiceDate < to)
@@ -86,7 +86,7 @@ public sealed class GenerateMonthlyInvoicesHandler
         // The customer query is distinct on the id and name pair, so each customer gets one row
         // here and is invoiced at most once per run.
         var results = new List<MonthlyBillingResult>();
-        foreach (var cust in customerIds)
+        foreach (var cust in customers)
         {
             try
             {

@@ -44,13 +44,13 @@ public sealed class ConsolidatedInvoiceBuilder
     {
         period.Validate();
 
-        var query = _db.CorporateCustomers.Include((CorporateCustomer c) => c.Addresses);
-        var customer = tracking ? await query.FirstOrDefaultAsync((CorporateCustomer c) => c.Id == customerId, ct) : await query.AsNoTracking().FirstOrDefaultAsync((CorporateCustomer c) => c.Id == customerId, ct);
+        var query = _db.CorporateCustomers.Include(c => c.Addresses);
+        var customer = tracking ? await query.FirstOrDefaultAsync(c => c.Id == customerId, ct) : await query.AsNoTracking().FirstOrDefaultAsync(c => c.Id == customerId, ct);
         if (customer == null)
         {
             throw new NotFoundException("CorporateCustomer", customerId);
         }
-        var company = tracking ? await _db.Companies.FirstOrDefaultAsync((Company c) => c.IsDefault, ct) : await _db.Companies.AsNoTracking().FirstOrDefaultAsync((Company c) => c.IsDefault, ct);
+        var company = tracking ? await _db.Companies.FirstOrDefaultAsync(c => c.IsDefault, ct) : await _db.Companies.AsNoTracking().FirstOrDefaultAsync(c => c.IsDefault, ct);
         if (company == null)
         {
             throw new BusinessRuleException("Billing.NoCompany", "The issuing company profile is not configured.");
@@ -61,18 +61,18 @@ public sealed class ConsolidatedInvoiceBuilder
         var to = period.End.AddDays(1).ToDateTime(TimeOnly.MinValue);
         // Only jobs not yet linked to any invoice qualify, and they come back ordered by service
         // date so the caller adds them in date order.
-        var transactions = await (tracking ? _db.ServiceTransactions.Include((ServiceTransaction t) => t.Lines) : _db.ServiceTransactions.Include((ServiceTransaction t) => t.Lines).AsNoTracking()).Where((ServiceTransaction t) => t.CorporateCustomerId == customerId && t.Status == TransactionStatus.Active && t.BillingStatus == BillingStatus.Pending && t.InvoiceId == null && t.ServiceDate >= from && t.ServiceDate < to).OrderBy((ServiceTransaction t) => t.ServiceDate).ToListAsync(ct);
+        var transactions = await (tracking ? _db.ServiceTransactions.Include(t => t.Lines) : _db.ServiceTransactions.Include(t => t.Lines).AsNoTracking()).Where(t => t.CorporateCustomerId == customerId && t.Status == TransactionStatus.Active && t.BillingStatus == BillingStatus.Pending && t.InvoiceId == null && t.ServiceDate >= from && t.ServiceDate < to).OrderBy(t => t.ServiceDate).ToListAsync(ct);
         if (transactions.Count == 0)
         {
             throw new BusinessRuleException("Billing.NothingToBill", $"No completed, unbilled transactions for {customer.NameEn} between {period.Start:dd/MM/yyyy} and {period.End:dd/MM/yyyy}.");
         }
-        var dictionary = await _db.BusinessDivisions.AsNoTracking().ToDictionaryAsync((BusinessDivision d) => d.Id, ct);
+        var divisions = await _db.BusinessDivisions.AsNoTracking().ToDictionaryAsync(d => d.Id, ct);
         // Prefers the default billing address, otherwise the first destination address. If neither
         // exists, the draft gets a null address line.
-        var address = customer.Addresses.FirstOrDefault((CustomerAddress a) => a.Type == AddressType.Billing && a.IsDefault) ?? customer.Addresses.FirstOrDefault((CustomerAddress a) => a.Type == AddressType.Shipping);
+        var address = customer.Addresses.FirstOrDefault(a => a.Type == AddressType.Billing && a.IsDefault) ?? customer.Addresses.FirstOrDefault(a => a.Type == AddressType.Shipping);
         // Without an invoice date, the clock's Riyadh today is used. The customer's outstanding
         // balance is taken as it stands at build time.
         Invoice draft = Invoice.CreateDraft(draftReference, company, customer, period, billingPeriodId, invoiceDate ?? _clock.TodayInRiyadh, customer.OutstandingBalance, address?.SingleLine, ZatcaInvoiceType.Standard);
-        return (draft, customer, company, transactions, dictionary);
+        return (draft, customer, company, transactions, divisions);
     }
 }

@@ -6,6 +6,7 @@
  */
 using Microsoft.EntityFrameworkCore;
 using SaudiOperationsCRM.Application.Behaviors;
+using SaudiOperationsCRM.Application.Common;
 using SaudiOperationsCRM.Application.Interfaces;
 using SaudiOperationsCRM.Application.Messaging;
 using SaudiOperationsCRM.Domain.Entities.Billing;
@@ -46,7 +47,7 @@ public sealed class GenerateConsolidatedInvoiceHandler : ICommandHandler<Generat
         // division id below.
         var (invoice, _, company, transactions, divisions) = await _builder.BuildAsync(
             cmd.CustomerId, period, cmd.BillingPeriodId, cmd.InvoiceDate,
-            await _numbers.NextAsync("DRF", ct), tracking: true, ct);
+            await _numbers.NextAsync(DocumentTypes.InvoiceDraft, ct), tracking: true, ct);
 
         invoice.Notes = cmd.Notes;
         // A document with any live commercial data in it is not demo.

@@ -46,9 +46,9 @@ public sealed record IssueInvoiceCommand(int InvoiceId) : ITransactionalCommand<
 /// Reason must be non-empty and at most 500 characters; the cancel validator repeats the rule
 /// because each validator is typed to one command.
 /// </summary>
-public sealed class ReasonValidator : AbstractValidator<RejectInvoiceCommand>
+public sealed class RejectReasonValidator : AbstractValidator<RejectInvoiceCommand>
 {
-    public ReasonValidator() => RuleFor(x => x.Reason).NotEmpty().MaximumLength(500);
+    public RejectReasonValidator() => RuleFor(x => x.Reason).NotEmpty().MaximumLength(500);
 }
 
 public sealed class CancelReasonValidator : AbstractValidator<CancelInvoiceCommand>
@@ -57,7 +57,7 @@ public sealed class CancelReasonValidator : AbstractValidator<CancelInvoiceComma
 }
 
 /// <summary>
-/// 3.8 workflow — submit, approve, reject, cancel and issue handlers for invoices. Each
+/// Submit, approve, reject, cancel and issue handlers for invoices. Each
 /// transition is applied by the invoice entity and saved on its own.
 /// </summary>
 public sealed class InvoiceWorkflowHandlers(
@@ -95,7 +95,7 @@ public sealed class InvoiceWorkflowHandlers(
     public async Task<InvoiceSummaryDto> HandleAsync(ApproveInvoiceCommand cmd, CancellationToken ct)
     {
         var invoice = await LoadAsync(cmd.InvoiceId, ct);
-        // Segregation of duties (3.8/3.13): the approver must not be the one who submitted.
+        // Segregation of duties: the approver must not be the one who submitted.
         invoice.Approve(user.UserName, clock.UtcNow, options.EnforceSegregationOfDuties);
         await db.SaveChangesAsync(ct);
         return BillingMappings.ToSummary(invoice);
@@ -125,19 +125,19 @@ public sealed class InvoiceWorkflowHandlers(
     }
 
     /// <summary>
-    /// Issues an invoice (5 — Ledger): assigns the number, marks its transactions invoiced and
+    /// Issues an invoice: assigns the number, marks its transactions invoiced and
     /// records a CustomerInvoice debit for the grand total against the customer's account, dated
     /// the invoice date, then records the ZATCA outcome.
     /// </summary>
     public async Task<InvoiceSummaryDto> HandleAsync(IssueInvoiceCommand cmd, CancellationToken ct)
     {
         var invoice = await LoadAsync(cmd.InvoiceId, ct);
-        // ZATCA (3.13 / 5) — gate issuance on clearance/reporting per the type. This runs BEFORE a
+        // ZATCA — gate issuance on clearance/reporting per the type. This runs BEFORE a
         // number is allocated, so a blocked issue leaves no burned sequence gap.
         var decision = zatca.CanIssue(invoice.ZatcaInvoiceType);
         if (!decision.CanIssue) throw new BusinessRuleException("Zatca.ClearanceRequired", decision.Message);
 
-        var number = await numbers.NextAsync("INV", ct);
+        var number = await numbers.NextAsync(DocumentTypes.Invoice, ct);
         invoice.Issue(number, clock.TodayInRiyadh, user.UserName, clock.UtcNow);
 
         // Flip exactly the transactions tied to this invoice (scoped by InvoiceId) to invoiced.
@@ -165,7 +165,7 @@ public sealed class InvoiceWorkflowHandlers(
         // entry before the e-invoicing call, so that call's outcome needs a second save.
         await db.SaveChangesAsync(ct);
 
-        // ZATCA (3.13 / 5) — record the clearance/reporting outcome.
+        // ZATCA — record the clearance/reporting outcome.
         var zatcaResult = await zatca.ProcessAsync(ZatcaDocumentType.Invoice, invoice.Id, ct);
         // A NotSubmitted result records which integration mode skipped submission; any other
         // result records the status name itself.

@@ -19,11 +19,7 @@ public sealed class PreviewConsolidatedInvoiceHandler : ICommandHandler<PreviewC
     {
         // Passes no billing period or invoice date, a fixed PREVIEW reference and untracked reads,
         // because this handler never saves.
-        var built = await _builder.BuildAsync(q.CustomerId, new Domain.ValueObjects.DateRange(q.PeriodStart, q.PeriodEnd), null, null, "PREVIEW", tracking: false, ct);
-        var invoice = built.Invoice;
-        var company = built.Company;
-        var transactions = built.Transactions;
-        var divisions = built.Divisions;
+        var (invoice, _, company, transactions, divisions) = await _builder.BuildAsync(q.CustomerId, new Domain.ValueObjects.DateRange(q.PeriodStart, q.PeriodEnd), null, null, "PREVIEW", tracking: false, ct);
         foreach (var transaction in transactions)
         {
             // The dictionary indexer throws KeyNotFoundException if a transaction names a division

@@ -81,7 +81,7 @@ public sealed class ChauffeurService : IChauffeurService
         return await uow.ExecuteInTransactionAsync(async t =>
         {
             var customer = await db.CorporateCustomers.FindAsync([r.CustomerId], t) ?? throw new NotFoundException("CorporateCustomer", r.CustomerId);
-            var no = await numbers.NextAsync("CHF", t);
+            var no = await numbers.NextAsync(DocumentTypes.ChauffeurBooking, t);
             var b = ChauffeurBooking.Create(no, customer, r.PassengerName, r.PassengerMobile, r.PassengerCount, r.PickupLocation, r.DropoffLocation, r.PickupAt, r.ServiceBasis, r.DurationHours, r.Rate, r.DiscountAmount);
             // New bookings are confirmed immediately on creation.
             b.CustomerReference = r.CustomerReference; b.Notes = r.Notes; b.Confirm();

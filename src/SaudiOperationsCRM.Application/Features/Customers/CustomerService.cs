@@ -71,11 +71,11 @@ public sealed class CustomerService : ICustomerService
                              || c.VatNumber.Contains(f.Search));
         // Ordering by English name happens before paging so each page is cut from a fixed
         // sequence.
-        IQueryable<CustomerListItemDto> projected = q.OrderBy(c => c.NameEn)
+        return q.OrderBy(c => c.NameEn)
             .Select(c => new CustomerListItemDto(c.Id, c.CustomerCode, c.NameEn, c.NameAr, c.CrNumber,
                 c.VatNumber, c.Category, c.Status, c.AccountManagerName, c.PaymentTermsDays,
-                c.OutstandingBalance, c.IsDemoData));
-        return projected.ToPagedAsync(f, ct);
+                c.OutstandingBalance, c.IsDemoData))
+            .ToPagedAsync(f, ct);
     }
 
     public async Task<IReadOnlyList<LookupDto>> LookupAsync(bool activeOnly, CancellationToken ct = default)
@@ -151,7 +151,7 @@ public sealed class CustomerService : ICustomerService
                 "across all divisions — open the existing record instead.");
 
         CorporateCustomer customer = CorporateCustomer.Register(
-            await numbers.NextAsync("CUS", ct),
+            await numbers.NextAsync(DocumentTypes.Customer, ct),
             r.NameEn, r.NameAr, r.CrNumber, r.VatNumber, r.Category, r.PaymentTermsDays,
             r.PricingMode, r.Email, r.Mobile);
         // Only the manager's name is recorded at registration; the user id is passed as null.

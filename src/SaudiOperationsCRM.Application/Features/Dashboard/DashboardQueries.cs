@@ -96,9 +96,7 @@ public sealed class DashboardQueries(IApplicationDbContext db, IClock clock) : I
         // ---- Credit + receivables ----
         var inv = db.Invoices.AsNoTracking().Where(i => i.Status != InvoiceStatus.Cancelled);
         if (f.CustomerId is { } cid2) inv = inv.Where(i => i.CorporateCustomerId == cid2);
-        // The cast to nullable lets the stored status compare directly with the nullable filter
-        // value.
-        if (f.InvoiceStatus is { } st) inv = inv.Where(i => (InvoiceStatus?)i.Status == st);
+        if (f.InvoiceStatus is { } st) inv = inv.Where(i => i.Status == st);
 
         // Unbilled covers invoices not yet issued, and issued covers those still carrying a
         // balance; a status filter can leave one of them empty. Neither is limited to the date

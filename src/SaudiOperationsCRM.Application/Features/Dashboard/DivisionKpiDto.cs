@@ -1,5 +1,5 @@
 /*
- * Immutable per-division summary row with booking count, completed count, revenue and two display
+ * Immutable per-division summary row with booking count, confirmed count, revenue and two display
  * names.
  */
 using SaudiOperationsCRM.Domain.Enums;
@@ -11,5 +11,5 @@ public sealed record DivisionKpiDto(
     string Name,
     string NameAr,
     int Bookings,
-    int Completed,
+    int Confirmed,
     decimal Revenue);

@@ -63,7 +63,7 @@ public sealed class HotelService(IApplicationDbContext db, IUnitOfWork uow, IDoc
     // Bookings
     public Task<PagedResult<BookingListItemDto>> ListAsync(BookingFilter f, CancellationToken ct = default)
     {
-        var q = db.HotelBookings.AsNoTracking().AsQueryable();
+        var q = db.HotelBookings.AsNoTracking();
         if (f.CustomerId is not null) q = q.Where(b => b.CorporateCustomerId == f.CustomerId);
         if (f.Status.HasValue) q = q.Where(b => b.Status == f.Status);
         // Date filters compare against the booking's earliest transfer time, not against a booking
@@ -126,7 +126,7 @@ public sealed class HotelService(IApplicationDbContext db, IUnitOfWork uow, IDoc
                 ?? throw new NotFoundException(nameof(CorporateCustomer), customerId);
             // The booking number is drawn with the transaction's token, inside the same unit of
             // work that saves the booking.
-            string number = await numbers.NextAsync("HTL", t);
+            string number = await numbers.NextAsync(DocumentTypes.HotelBooking, t);
             var booking = HotelBooking.Create(number, customer, hotel, r.CustomerReference);
             booking.Notes = r.Notes;
             // Guests are created first and kept in request order, so that transfers can point at

@@ -1,42 +1,37 @@
 /*
- * Immutable records for bookings and their charges: list rows for display, charge lines as read
- * back, and charge input from callers.
+ * Maps booking entities to the records the booking endpoints return. Each charge becomes a
+ * ChargeDto with its net line amount worked out here. A completed booking, together with the
+ * transaction written for it, becomes a CompletionResultDto.
  */
+using SaudiOperationsCRM.Application.Interfaces;
+using SaudiOperationsCRM.Domain.Common;
+using SaudiOperationsCRM.Domain.Entities.Operations;
 using SaudiOperationsCRM.Domain.Enums;
+using SaudiOperationsCRM.Domain.ValueObjects;
 
 namespace SaudiOperationsCRM.Application.Features.Operations;
 
-public sealed record BookingListItemDto(
-    int Id,
-    string BookingNumber,
-    int CustomerId,
-    string CustomerName,
-    DivisionCode Division,
-    DateTime ServiceDate,
-    string Summary,
-    BookingStatus Status,
-    decimal NetAmount,
-    int? ServiceTransactionId,
-    bool IsDemoData);
+/// <summary>Result of completing a booking: what it was and which transaction was written.</summary>
+public sealed record CompletionResultDto(
+    int BookingId, string BookingNumber,
+    int ServiceTransactionId, string TransactionNumber,
+    decimal TaxableAmount, decimal TaxAmount, decimal TotalAmount);
 
-public sealed record ChargeDto(
-    int Id,
-    string ChargeType,
-    string Description,
-    decimal Quantity,
-    decimal UnitPrice,
-    decimal DiscountAmount,
-    decimal NetAmount,
-    int? TaxConfigurationId);
+/// <summary>Shared mapping for the booking endpoints — keeps them declarative.</summary>
+public static class BookingMappings
+{
+    /// <summary>
+    /// The net amount is Round(Quantity * UnitPrice) minus DiscountAmount, and the discount is
+    /// taken off after rounding. For example, 2 × 50 with a discount of 10 gives 90.
+    /// </summary>
+    public static ChargeDto ToDto(this BookingChargeBase c) => new(c.Id, c.ChargeType, c.Description,
+        c.Quantity, c.UnitPrice, c.DiscountAmount, FinancialRounding.Round(c.Quantity * c.UnitPrice) - c.DiscountAmount,
+        c.TaxConfigurationId);
 
-/// <summary>
-/// Unlike ChargeDto, this input shape has no Id or NetAmount; when discount or tax is left out,
-/// they default to 0 and null.
-/// </summary>
-public sealed record ChargeRequest(
-    string ChargeType,
-    string Description,
-    decimal Quantity,
-    decimal UnitPrice,
-    decimal DiscountAmount = 0,
-    int? TaxConfigurationId = null);
+    /// <summary>
+    /// Taxable, tax and total amounts are copied from the transaction, not recomputed from the
+    /// booking's charges.
+    /// </summary>
+    public static CompletionResultDto ToCompletion(this BookingBase b, ServiceTransaction t) => new(
+        b.Id, b.BookingNumber, t.Id, t.TransactionNumber, t.TaxableAmount, t.TaxAmount, t.TotalAmount);
+}

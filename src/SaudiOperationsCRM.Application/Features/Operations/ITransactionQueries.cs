@@ -1,6 +1,6 @@
 /*
- * Paged query over service transactions, narrowed by the TransactionFilter in
- * Transactions.Dtos.cs (customer, division, status, billing status, dates, service type, search).
+ * Paged query over service transactions, narrowed by TransactionFilter (customer, division,
+ * status, billing status, dates, service type, search).
  */
 using SaudiOperationsCRM.Application.Common;
 using SaudiOperationsCRM.Domain.Enums;

@@ -114,7 +114,7 @@ public sealed class AdjustmentNoteHandlers
         for (var i = 0; i < cmd.Lines.Count; i++)
             note.AddLine(cmd.Lines[i].Description, cmd.Lines[i].Quantity, cmd.Lines[i].UnitPrice,
                 rates[i], invoice.PricingMode, _calculator);
-        note.Issue(await _numbers.NextAsync("CRN", ct), _user.UserName, _clock.UtcNow);
+        note.Issue(await _numbers.NextAsync(DocumentTypes.CreditNote, ct), _user.UserName, _clock.UtcNow);
         // This first save gives the note its Id, which the ledger posting, the audit rows and the
         // ZATCA call all use.
         _db.CreditNotes.Add(note);
@@ -145,7 +145,7 @@ public sealed class AdjustmentNoteHandlers
         for (var i = 0; i < cmd.Lines.Count; i++)
             note.AddLine(cmd.Lines[i].Description, cmd.Lines[i].Quantity, cmd.Lines[i].UnitPrice,
                 rates[i], invoice.PricingMode, _calculator);
-        note.Issue(await _numbers.NextAsync("DBN", ct), _user.UserName, _clock.UtcNow);
+        note.Issue(await _numbers.NextAsync(DocumentTypes.DebitNote, ct), _user.UserName, _clock.UtcNow);
         _db.DebitNotes.Add(note);
         await _db.SaveChangesAsync(ct);
 

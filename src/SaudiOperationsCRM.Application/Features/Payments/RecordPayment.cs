@@ -62,7 +62,7 @@ public sealed class RecordPaymentHandler(
         // The receipt number is drawn before the payment exists, and the payment is saved at once
         // because the ledger posting below uses payment.Id.
         var payment = Domain.Entities.Billing.Payment.Record(
-            await numbers.NextAsync("RCT", ct), customer.Id,
+            await numbers.NextAsync(DocumentTypes.Receipt, ct), customer.Id,
             cmd.PaymentDate, cmd.Method, cmd.Amount, cmd.Reference, cmd.BankName, cmd.Notes);
         db.Payments.Add(payment);
         await db.SaveChangesAsync(ct);
@@ -70,9 +70,9 @@ public sealed class RecordPaymentHandler(
         // Open invoices, oldest due first.
         var openInvoices = await db.Invoices
             .Where(i => i.CorporateCustomerId == customer.Id &&
-                        (i.Status == Domain.Enums.InvoiceStatus.Issued ||
-                         i.Status == Domain.Enums.InvoiceStatus.PartiallyPaid ||
-                         i.Status == Domain.Enums.InvoiceStatus.Overdue))
+                        (i.Status == InvoiceStatus.Issued ||
+                         i.Status == InvoiceStatus.PartiallyPaid ||
+                         i.Status == InvoiceStatus.Overdue))
             .OrderBy(i => i.DueDate).ThenBy(i => i.Id)
             .ToListAsync(ct);
 
@@ -109,7 +109,7 @@ public sealed class RecordPaymentHandler(
 
         // The ledger is credited with the whole payment amount even when part stays unallocated,
         // and the entry is dated on the payment date rather than the clock.
-        var entry = await ledger.PostAsync(customer.Id, Domain.Enums.LedgerEntryType.Payment, "Payment",
+        var entry = await ledger.PostAsync(customer.Id, LedgerEntryType.Payment, "Payment",
             payment.Id, payment.ReceiptNumber,
             $"Payment received ({cmd.Method}){(cmd.Reference is null ? "" : $" ref {cmd.Reference}")}",
             debit: 0, credit: payment.Amount, entryDate: cmd.PaymentDate, cancellationToken: ct);

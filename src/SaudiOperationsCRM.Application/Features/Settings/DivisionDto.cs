@@ -3,7 +3,7 @@ using SaudiOperationsCRM.Domain.Enums;
 namespace SaudiOperationsCRM.Application.Features.Settings;
 
 /// <summary>
-/// Read-side projection of a <see cref="Domain.Entities.Division"/> row.
+/// Read-side projection of a <see cref="Domain.Entities.Operations.BusinessDivision"/> row.
 /// </summary>
 public sealed record DivisionDto(
     int Id,

@@ -1,7 +1,7 @@
 namespace SaudiOperationsCRM.Application.Features.Settings;
 
 /// <summary>
-/// Read-side projection of a <see cref="Domain.Entities.Setting"/> row.
+/// Read-side projection of a <see cref="Domain.Entities.System.ApplicationSetting"/> row.
 /// </summary>
 public sealed record SettingDto(
     int Id,

@@ -7,7 +7,7 @@ using SaudiOperationsCRM.Domain.Enums;
 namespace SaudiOperationsCRM.Application.Features.Settings;
 
 /// <summary>
-/// Read-side projection of a <see cref="Domain.Entities.TaxConfiguration"/> row.
+/// Read-side projection of a <see cref="Domain.Entities.System.TaxConfiguration"/> row.
 /// </summary>
 public sealed record TaxConfigurationDto(
     int Id,

@@ -86,7 +86,7 @@ public sealed class TravelService(IApplicationDbContext db, IUnitOfWork uow, IDo
         {
             var customer = await db.CorporateCustomers.FindAsync([r.CustomerId], t) ?? throw new NotFoundException(nameof(CorporateCustomer), r.CustomerId);
             // The "TRV" number is drawn inside the same transaction as the booking it labels.
-            var booking = TravelBooking.Create(await numbers.NextAsync("TRV", t), customer, r.Pnr, r.TripType, r.CustomerReference);
+            var booking = TravelBooking.Create(await numbers.NextAsync(DocumentTypes.TravelBooking, t), customer, r.Pnr, r.TripType, r.CustomerReference);
             booking.Notes = r.Notes;
             foreach (var p in r.Passengers) booking.AddPassenger(p.FullName, p.PassportNumber, p.PassportExpiry, p.Nationality, p.TicketNumber, p.Mobile);
             // Fetches all referenced airlines in one query keyed by Id. A segment naming an
