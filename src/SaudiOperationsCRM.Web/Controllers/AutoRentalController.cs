@@ -64,7 +64,7 @@ public sealed class AutoRentalController : AppController
         DateTime pickup = _clock.UtcNow.AddHours(3).Date.AddDays(1).AddHours(9);
         IReadOnlyList<LookupDto> customers = await _customers.LookupAsync(true, ct);
         // Vehicles are found for a one-day window from the default pickup, with the
-        // chauffeurVehicle flag false. The list is not worked out again if staff change the dates
+        // chauffeurFleet flag false. The list is not worked out again if staff change the dates
         // on the form.
         IReadOnlyList<LookupDto> vehicles = await _fleet.AvailableVehiclesAsync(pickup, pickup.AddDays(1), false, ct);
         return View(new RentalFormModel(customers, vehicles) { StartAt = pickup, EndAt = pickup.AddDays(1) });

@@ -59,7 +59,7 @@ public sealed class ChauffeurController : AppController
         // For example, a zero duration with an 08:00 pickup checks 08:00 to 09:00, and a
         // three-hour duration checks 08:00 to 11:00.
         DateTime end = booking.PickupAt.AddHours((double)Math.Max(booking.DurationHours, 1));
-        // Both lookups cover the same window, and vehicles are limited by the chauffeurVehicle
+        // Both lookups cover the same window, and vehicles are limited by the chauffeurFleet
         // flag set true.
         return View(new ChauffeurDetailsViewModel(
             booking,

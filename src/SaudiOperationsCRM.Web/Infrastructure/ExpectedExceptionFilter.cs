@@ -11,7 +11,7 @@ using SaudiOperationsCRM.Infrastructure.Hosting;
 
 namespace SaudiOperationsCRM.Web.Infrastructure;
 
-public sealed class ExpectedExceptionFilter(ITempDataDictionaryFactory tempData) : IExceptionFilter
+public sealed class ExpectedExceptionFilter(ITempDataDictionaryFactory tempDataFactory) : IExceptionFilter
 {
     public void OnException(ExceptionContext context)
     {
@@ -28,7 +28,7 @@ public sealed class ExpectedExceptionFilter(ITempDataDictionaryFactory tempData)
         else
         {
             var message = errors is null ? detail : string.Join(" ", errors.Values.SelectMany(e => e).Prepend(detail));
-            tempData.GetTempData(context.HttpContext)["Error"] = message;
+            tempDataFactory.GetTempData(context.HttpContext)["Error"] = message;
             context.Result = Uri.TryCreate(request.Headers.Referer.ToString(), UriKind.Absolute, out var referer)
                              && referer.Host == request.Host.Host
                 ? new LocalRedirectResult(referer.PathAndQuery)

@@ -12,7 +12,7 @@ namespace SaudiOperationsCRM.Web.Infrastructure;
 
 public static class Ui
 {
-    private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+    private static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
 
     /// <summary>Arabic text of the interface words, keyed by the English text the views use.</summary>
     private static readonly Dictionary<string, string> Arabic = new()
@@ -80,16 +80,16 @@ public static class Ui
     /// <summary>The interface word in Arabic under an Arabic culture, else the English key itself.</summary>
     public static string T(string text) => IsRtl && Arabic.TryGetValue(text, out var ar) ? ar : text;
 
-    public static string Sar(decimal v) => string.Create(Inv, $"SAR {v:N2}");
+    public static string Sar(decimal v) => string.Create(Invariant, $"SAR {v:N2}");
 
-    public static string Money(decimal v) => v.ToString("N2", Inv);
+    public static string Money(decimal v) => v.ToString("N2", Invariant);
 
-    public static string Date(DateOnly d) => d.ToString("dd/MM/yyyy", Inv);
+    public static string Date(DateOnly d) => d.ToString("dd/MM/yyyy", Invariant);
 
     public static string Date(DateOnly? d) => d is { } v ? Date(v) : "—";
 
     /// <summary>A wall-clock time as stored (booking times are already Riyadh time).</summary>
-    public static string Dt(DateTime d) => d.ToString("dd/MM/yyyy HH:mm", Inv);
+    public static string Dt(DateTime d) => d.ToString("dd/MM/yyyy HH:mm", Invariant);
 
     /// <summary>A UTC instant shown in Riyadh time.</summary>
     public static string Riyadh(DateTime utc) =>
@@ -98,12 +98,12 @@ public static class Ui
     public static string Riyadh(DateTime? utc) => utc is { } v ? Riyadh(v) : "—";
 
     /// <summary>Value for an input of type date.</summary>
-    public static string Iso(DateOnly d) => d.ToString("yyyy-MM-dd", Inv);
+    public static string Iso(DateOnly d) => d.ToString("yyyy-MM-dd", Invariant);
 
     public static string Iso(DateOnly? d) => d is { } v ? Iso(v) : "";
 
     /// <summary>Value for an input of type datetime-local.</summary>
-    public static string Iso(DateTime d) => d.ToString("yyyy-MM-ddTHH:mm", Inv);
+    public static string Iso(DateTime d) => d.ToString("yyyy-MM-ddTHH:mm", Invariant);
 
     /// <summary>The division's display name (the seeded names), in the current language.</summary>
     public static string Division(DivisionCode code) => T(code switch

@@ -36,7 +36,7 @@ public sealed class CustomerFormModel
     public string CrNumber { get; set; } = string.Empty;
     public string VatNumber { get; set; } = string.Empty;
     /// <summary>
-    /// A blank form starts as a corporate customer on 30-day terms with category pricing.
+    /// A blank form starts as a corporate customer on 30-day terms with tax-exclusive pricing.
     /// </summary>
     public CustomerCategory Category { get; set; } = CustomerCategory.Corporate;
     public int PaymentTermsDays { get; set; } = 30;
