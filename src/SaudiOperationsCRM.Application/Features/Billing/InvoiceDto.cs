@@ -7,7 +7,7 @@ namespace SaudiOperationsCRM.Application.Features.Billing;
 /// columns needed to render the list (Id + English and Arabic names).
 /// </summary>
 /// <param name="Id">Invoice identity.</param>
-/// <param name="Reference">Internal reference in YY/MM/SEQ form (e.g. "25/12/000001").</param>
+/// <param name="Reference">Invoice number once issued, otherwise the draft reference (e.g. "DRF-2026-000001").</param>
 /// <param name="InvoiceNumber">External invoice number printed on the PDF.</param>
 /// <param name="Uuid">ZATCA invoice UUID identifier.</param>
 /// <param name="CustomerId">Bill-to customer Id for quick filter / detail navigation.</param>
